@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using WcfServiceLibraryVFP;
+
+namespace ClientApp
+{
+    /// <summary>
+    /// All client work, including the service calls and the key wait, runs in this static
+    /// constructor, so it starts on first access to any AppConfig member and runs once per
+    /// AppDomain; an exception here surfaces as TypeInitializationException and leaves the type
+    /// unusable.
+    /// </summary>
+    internal static class AppConfig
+    {
+        // Fields
+        internal static readonly NameValueCollection AppSettings;
+        internal static readonly string NetBindingName;
+        internal static readonly string FileSerPath;
+        internal static readonly string FileName;
+        internal static readonly string ConnStr;
+        internal static readonly int NodeCount;
+        internal static readonly string[] ConfigKeys;
+        internal static readonly FSharpList<FSharpList<string>> NodeAddresses;
+        internal static readonly ChannelFactory<IService1> ServiceChannelFactory;
+
+        // Methods
+        static AppConfig()
+        {
+            AppSettings = ConfigurationManager.AppSettings;
+            NetBindingName = Program.ConfigClient.ConfigSettings["myNetBinding"];
+            FileSerPath = Program.ConfigClient.ConfigSettings["fileSerPath"];
+            FileName = Program.ConfigClient.ConfigSettings["fileName"];
+            ConnStr = Program.ConfigClient.ConfigSettings["connStr"];
+            // A missing key gives null, which Convert.ToInt32 turns into 0; a non-numeric value
+            // throws FormatException.
+            NodeCount = Convert.ToInt32(Program.ConfigClient.ConfigSettings["numberOfNodes"]);
+            ConfigKeys = Program.ConfigClient.ConfigSettings.AllKeys;
+
+            // Head throws if the list is empty, so at least one matching key must be configured.
+            string firstKey = Program.ConfigClient.arrToList(new Program.ConfigClient.NodeKeysForAlt(), 1).Head;
+            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>(" findall list: %A")).Invoke(firstKey);
+
+            // Index 1 is the second element, so at least two addresses are required.
+            string nodeAddress = Program.ConfigClient.NodeAddressesFor(1)[1];
+            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>(" na: %A")).Invoke(nodeAddress);
+
+            NodeAddresses = SeqModule.ToList<FSharpList<string>>(SeqModule.Delay<FSharpList<string>>(new Program.ConfigClient.NodeAddressSeq()));
+
+            // Head and [0] both throw when empty.
+            string element = Program.ConfigClient.nodeAddress.Head[0];
+            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("elem: %A")).Invoke(element);
+
+            int addressLength = Program.ConfigClient.nodeAddress.Length;
+            PrintfModule.PrintFormatLine<FSharpFunc<int, Unit>>(new PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("new address len: %A")).Invoke(addressLength);
+
+            string binding = Program.ConfigClient.myNetBinding;
+            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("binding: %A")).Invoke(binding);
+
+            // The endpoint configuration name comes from the myNetBinding setting.
+            ServiceChannelFactory = new ChannelFactory<IService1>(Program.ConfigClient.myNetBinding);
+
+            string threadId = Thread.CurrentThread.ManagedThreadId.ToString();
+            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("ThreadId main: %A")).Invoke(threadId);
+
+            IEnumerable<FSharpAsync<Unit>> calls = Program.RunClient.allWcfFor(new Program.RunClient.ChannelTaskInvoker());
+            // Blocks until every call has finished; if any call throws, Parallel cancels the rest
+            // and RunSynchronously rethrows here, inside the type initializer.
+            FSharpAsync.RunSynchronously(FSharpAsync.Parallel(calls), null, null);
+            // Keeps the console open; true suppresses echoing the key.
+            Console.ReadKey(true);
+        }
+    }
+}

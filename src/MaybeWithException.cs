@@ -1,0 +1,804 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Text;
+
+[CompilationMapping(SourceConstructFlags.Module)]
+public static class MaybeWithException
+{
+    public static MaybeWithException.MaybeWithExc.BoolWithExcept<T> predicateWithExc<T>(int node) 
+    {
+        MaybeWithException.MaybeWithExc.BoolWithExcept<T> result;
+        try
+        {
+            int num = node;
+            // Node numbers above 5 count as open and 0 counts as closed. Every other value,
+            // including 1 to 5 and all negatives, throws and comes back as the exception case
+            // instead of escaping. For example, 6 gives OpenCase(true), 0 gives OpenCase(false),
+            // and 3 gives _Except with the message "Generated error on node 3".
+            if (num > 5)
+            {
+                result = new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(true);
+            }
+            else if (num == 0)
+            {
+                result = new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(false);
+            }
+            else
+            {
+                throw new Exception("Generated error on node " + node.ToString());
+            }
+        }
+        catch (Exception ex)
+        {
+            // A non-Exception object thrown from other code arrives wrapped, so the inner object
+            // is unwrapped before it is stored. The caller then sees the original thrown object
+            // rather than the wrapper.
+            Exception except = (ex is RuntimeWrappedException) ? (Exception)((RuntimeWrappedException)ex).WrappedException : ex;
+            result = new MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except(except);
+        }
+        return result;
+    }
+
+    [CompilationMapping(SourceConstructFlags.Value)]
+    public static MaybeWithException.MaybeWithExc.OptionWithExc<int> firstOkNode
+    {
+        get { return ClientApp.SearchDefaults.FirstHit; }
+    }
+
+    /// <summary>
+    /// Runs the search synchronously inside an async block. The closure only wraps the list search,
+    /// so the result and the stop-on-error behaviour are the same as tryfindWithExc with the node
+    /// check.
+    /// </summary>
+    public static MaybeWithException.MaybeWithExc.OptionWithExc<int> firstOkReplica(List<int> replicaNodes)
+    {
+        AsyncBuilder _builder1 = Pervasives.@async;
+        return Async.Run<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(
+            _builder1.Delay<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(
+                new MaybeWithException.FirstOkReplicaClosure(replicaNodes, _builder1)), null, null);
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class MaybeWithExc
+    {
+        /// <summary>
+        /// Walks the list from the head and stops at the first item whose check is open with true,
+        /// returning it as _Some. A check that fails ends the search at once with the exception
+        /// case, so later items are never tried. An empty list, or one where every check is false,
+        /// yields the shared None.
+        /// </summary>
+        public static MaybeWithException.MaybeWithExc.OptionWithExc<T> tryfindWithExc<T, U>(FastFunc<T, MaybeWithException.MaybeWithExc.BoolWithExcept<U>> f, List<T> l)
+        {
+            while (true)
+            {
+                List<T> fsharpList = l;
+                if (fsharpList is List<T>._Empty)
+                {
+                    break;
+                }
+                List<T> tail = (fsharpList as List<T>._Cons).__Tail;
+                T item = (fsharpList as List<T>._Cons).__Head;
+                MaybeWithException.MaybeWithExc.BoolWithExcept<U> boolWithExcept = f.Invoke(item);
+                // The exception case is tested first. The later cast to OpenCase is only valid
+                // because a check result is always one of the two cases.
+                bool flag = boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except;
+                MaybeWithException.MaybeWithExc.OptionWithExc<T> result;
+                if (flag)
+                {
+                    Exception except = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)._Except1;
+                    result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase(except);
+                }
+                else
+                {
+                    bool flag2 = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag;
+                    if (flag2)
+                    {
+                        result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(item);
+                        return result;
+                    }
+                    // A false result moves on to the tail. This is a loop, not recursion, so a
+                    // long list does not deepen the stack.
+                    l = tail;
+                    continue;
+                }
+                return result;
+            }
+            return MaybeWithException.MaybeWithExc.OptionWithExc<T>.get_uniq_None();
+        }
+
+        /// <summary>
+        /// Gives the same first-hit, stop-on-error result as the list version, but works over an
+        /// array by index starting at 0. An empty array returns None without calling the check.
+        /// </summary>
+        public static MaybeWithException.MaybeWithExc.OptionWithExc<T> tryfindArrWithExc<T, U>(FastFunc<T, MaybeWithException.MaybeWithExc.BoolWithExcept<U>> f, T[] arr)
+        {
+            FastFunc<int, MaybeWithException.MaybeWithExc.OptionWithExc<T>> finder = 
+              new MaybeWithException.MaybeWithExc.ArrayFinder<T, U>(f, arr);
+            return finder.Invoke(0);
+        }
+
+        /// <summary>
+        /// The result of a check on one item: either an opened flag (true means found) or the
+        /// exception that ended the check. The type parameter T is not used by either case.
+        /// </summary>
+        [Serializable]
+        [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public abstract class BoolWithExcept<T> : IComparable, IStructuralHash
+        {
+            public const int tag_OC = 0;
+            public const int tag_Except = 1;
+
+            [DebuggerNonUserCode]
+            public int Tag
+            {
+                [DebuggerNonUserCode]
+                get
+                {
+                    // The tag is 1 for the exception case and 0 otherwise, matching tag_OC and
+                    // tag_Except.
+                    return (!(this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)) ? 0 : 1;
+                }
+            }
+
+            [DebuggerNonUserCode]
+            public BoolWithExcept()
+            {
+            }
+
+            [DebuggerNonUserCode]
+            public bool IsOpened()
+            {
+                return this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
+            }
+
+            [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+            [DebuggerNonUserCode]
+            public bool OpenedValue
+            {
+                // Reading this on the exception case throws InvalidCastException, so check
+                // IsOpened first.
+                [DebuggerNonUserCode] get { return ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag; }
+            }
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.BoolWithExcept<T> CreateOpened(bool OC1)
+            {
+                return new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(OC1);
+            }
+
+            [DebuggerNonUserCode]
+            public bool IsExcept()
+            {
+                return this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except;
+            }
+
+            [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+            [DebuggerNonUserCode]
+            public Exception Except1
+            {
+                // Reading this on the open case throws InvalidCastException, so check IsExcept
+                // first.
+                [DebuggerNonUserCode] get { return ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1; }
+            }
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.BoolWithExcept<T> Except(Exception Except1)
+            {
+                return new MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except(Except1);
+            }
+
+            /// <summary>
+            /// A non-null argument of another type makes the cast throw InvalidCastException. Null
+            /// is passed through and handled as the lowest value.
+            /// </summary>
+            public virtual int CompareTo(object obj)
+            {
+                return this.CompareTo((MaybeWithException.MaybeWithExc.BoolWithExcept<T>)obj);
+            }
+
+            public override int GetHashCode()
+            {
+                // Starts the budget at 18, so hashing of deeply nested payloads stops after that
+                // many nodes.
+                int num = 18;
+                return ((IStructuralHash)this).GetStructuralHashCode(ref num);
+            }
+
+            /// <summary>
+            /// nodesRemaining is a shared budget for how far structural hashing goes into nested
+            /// values. This node takes one unit, and the payload is hashed only while budget
+            /// remains. When it runs out, just the case tag (0 or 1) is used as the hash.
+            /// </summary>
+            public int GetStructuralHashCode(ref int nodesRemaining)
+            {
+                int num = 0;
+                nodesRemaining--;
+                bool flag = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
+                int result;
+                if (flag)
+                {
+                    num = 0;
+                    bool flag2 = nodesRemaining != 0;
+                    if (flag2)
+                    {
+                        int num2 = -1640531527;
+                        bool oc = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
+                        nodesRemaining--;
+                        // Mixes the payload into the running value: for an open flag, 1 or 0, plus
+                        // the value shifted left 6 and the value shifted right 2, plus the fixed
+                        // constant. Int arithmetic here wraps on overflow and does not throw.
+                        num = num2 + ((oc ? 1 : 0) + (num << 6) + (num >> 2));
+                    }
+                    result = num;
+                }
+                else
+                {
+                    num = 1;
+                    bool flag3 = nodesRemaining != 0;
+                    if (flag3)
+                    {
+                        int num3 = -1640531527;
+                        Exception except = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1;
+                        num = num3 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(except, ref nodesRemaining) + (num << 6) + (num >> 2));
+                    }
+                    result = num;
+                }
+                return result;
+            }
+            /// <summary>
+            /// Ordering compares the case first, so every open value sorts before every exception
+            /// value. Open values are then ordered false before true, and exceptions are ordered by
+            /// the library's generic comparison. A null argument sorts below any instance.
+            /// </summary>
+            public int CompareTo(MaybeWithException.MaybeWithExc.BoolWithExcept<T> obj)
+            {
+                bool flag = this != null;
+                int result;
+                if (flag)
+                {
+                    bool flag2 = obj != null;
+                    if (flag2)
+                    {
+                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
+                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
+                        bool flag3 = num == num2;
+                        if (flag3)
+                        {
+                            bool flag4 = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
+                            if (flag4)
+                            {
+                                bool ocOC = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
+                                bool ocOC2 = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag;
+                                bool flag5 = (ocOC ? 1 : 0) < (ocOC2 ? 1 : 0);
+                                if (flag5)
+                                {
+                                    result = -1;
+                                    return result;
+                                }
+                                bool flag6 = (ocOC ? 1 : 0) > (ocOC2 ? 1 : 0);
+                                if (flag6)
+                                {
+                                    result = 1;
+                                    return result;
+                                }
+                                result = 0;
+                                return result;
+                            }
+                            result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
+                            return result;
+                        }
+                        result = num - num2;
+                        return result;
+                    }
+                    else
+                    {
+                        result = 1;
+                    }
+                }
+                else
+                {
+                    result = -1;
+                }
+                return result;
+            }
+
+            /// <summary>
+            /// Values are equal only when they are the same case with equal payloads. A null
+            /// argument is never equal.
+            /// </summary>
+            public bool Equals(MaybeWithException.MaybeWithExc.BoolWithExcept<T> obj)
+            {
+                bool flag = this != null;
+                bool result;
+                if (flag)
+                {
+                    bool flag2 = obj != null;
+                    if (flag2)
+                    {
+                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
+                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
+                        bool flag3 = num == num2;
+                        if (flag3)
+                        {
+                            bool flag4 = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
+                            result = flag4 ? ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag == ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag : LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
+                        }
+                        else
+                        {
+                            result = false;
+                        }
+                    }
+                    else
+                    {
+                        result = false;
+                    }
+                }
+                else
+                {
+                    result = false;
+                }
+                return result;
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                // Any object that is not this union type compares unequal, rather than throwing as
+                // CompareTo(object) does.
+                bool result = !LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MaybeWithException.MaybeWithExc.BoolWithExcept<T>>(obj) ? false : this.Equals(LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<MaybeWithException.MaybeWithExc.BoolWithExcept<T>>(obj));
+                return result;
+            }
+
+            [Serializable]
+            public class OpenCase : BoolWithExcept<T>
+            {
+                public readonly bool Flag;
+                [DebuggerNonUserCode]
+                public OpenCase(bool flag)
+                {
+                    this.Flag = flag;
+                }
+            }
+
+            [Serializable]
+            public class _Except : BoolWithExcept<T>
+            {
+                public readonly Exception _Except1;
+                [DebuggerNonUserCode]
+                public _Except(Exception Except1) : base()
+                {
+                    this._Except1 = Except1;
+                }
+            }
+        }
+
+        [Serializable]
+        internal class ArrayFinder<T, U> : FastFunc<int, MaybeWithException.MaybeWithExc.OptionWithExc<T>>
+        {
+            public FastFunc<T, MaybeWithException.MaybeWithExc.BoolWithExcept<U>> Predicate;
+
+            public T[] arr;
+
+            public ArrayFinder(FastFunc<T, MaybeWithException.MaybeWithExc.BoolWithExcept<U>> f, T[] arr)
+            {
+                this.Predicate = f;
+                this.arr = arr;
+            }
+
+            /// <summary>
+            /// The index i can start at any value. If it is at or past the array length, the result
+            /// is None straight away. A negative start would fail when the array is indexed.
+            /// </summary>
+            public override MaybeWithException.MaybeWithExc.OptionWithExc<T> Invoke(int i)
+            {
+                while (true)
+                {
+                    int num = i;
+                    T[] array = this.arr;
+                    // The length is read again on every pass, so this loop reads the array field
+                    // each time instead of taking a copy of it.
+                    if (num >= array.Length)
+                    {
+                        break;
+                    }
+                    MaybeWithException.MaybeWithExc.BoolWithExcept<U> boolWithExcept = this.Predicate.Invoke(this.arr[i]);
+                    bool flag = boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except;
+                    MaybeWithException.MaybeWithExc.OptionWithExc<T> result;
+                    if (flag)
+                    {
+                        Exception except = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)._Except1;
+                        result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase(except);
+                    }
+                    else
+                    {
+                        bool flag2 = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag;
+                        if (flag2)
+                        {
+                            result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(this.arr[i]);
+                            return result;
+                        }
+                        i++;
+                        continue;
+                    }
+                    return result;
+                }
+                return MaybeWithException.MaybeWithExc.OptionWithExc<T>.get_uniq_None();
+            }
+        }
+
+        /// <summary>
+        /// The result of a search: the found item, no item found, or the exception that stopped the
+        /// search. The tags are 0, 1 and 2, and that order also sets how the cases compare.
+        /// </summary>
+        [Serializable]
+        [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public abstract class OptionWithExc<T> : IComparable, IStructuralHash
+        {
+            /// <summary>
+            /// There is one shared None for each T, so every search that finds nothing returns this
+            /// same instance.
+            /// </summary>
+            internal static readonly MaybeWithException.MaybeWithExc.OptionWithExc<T> None_uniq = new MaybeWithException.MaybeWithExc.OptionWithExc<T>._None();
+            public const int tag_Some = 0;
+            public const int tag_None = 1;
+            public const int tag_Exc = 2;
+
+            [DebuggerNonUserCode]
+            public int Tag
+            {
+                [DebuggerNonUserCode]
+                get
+                {
+                    return (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase) ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                }
+            }
+
+            [DebuggerNonUserCode]
+            public OptionWithExc()
+            {
+            }
+
+            [DebuggerNonUserCode]
+            public bool IsSome()
+            {
+                return this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some;
+            }
+
+            [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+            [DebuggerNonUserCode]
+            public T Some1
+            {
+                // Throws InvalidCastException unless this is the Some case.
+                [DebuggerNonUserCode] get { return ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1; }
+            }
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.OptionWithExc<T> Some(T Some1)
+            {
+                return new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(Some1);
+            }
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.OptionWithExc<T> get_uniq_None()
+             {
+                return MaybeWithException.MaybeWithExc.OptionWithExc<T>.None_uniq;
+            }
+
+            [DebuggerNonUserCode]
+            public bool IsNone()
+            {
+                return this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None;
+            }
+
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.OptionWithExc<T> None
+            {
+                [DebuggerNonUserCode] [CompilationMapping(SourceConstructFlags.UnionCase, 1)] get { return get_uniq_None(); }
+            }
+
+            [DebuggerNonUserCode]
+            public bool IsException()
+            {
+                return this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
+            }
+
+            [CompilationMapping(SourceConstructFlags.Field, 2, 0)]
+            [DebuggerNonUserCode]
+            public Exception ExceptionValue
+            {
+                // Throws InvalidCastException unless this is the exception case.
+                [DebuggerNonUserCode] get { return ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1; }
+            }
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
+            [DebuggerNonUserCode]
+            public static MaybeWithException.MaybeWithExc.OptionWithExc<T> CreateException(Exception Exc1)
+            {
+                return new MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase(Exc1);
+            }
+
+            public virtual int CompareTo(object obj)
+            {
+                return this.CompareTo((MaybeWithException.MaybeWithExc.OptionWithExc<T>)obj);
+            }
+
+            public override int GetHashCode()
+            {
+                int num = 18;
+                return ((IStructuralHash)this).GetStructuralHashCode(ref num);
+            }
+
+            /// <summary>
+            /// None takes the budget unit but hashes to its tag of 1 without any payload. Some and
+            /// the exception case mix in their payloads while budget remains, and otherwise fall
+            /// back to tags 0 and 2.
+            /// </summary>
+            public int GetStructuralHashCode(ref int nodesRemaining)
+            {
+                int num = 0;
+                nodesRemaining--;
+                int result;
+                if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
+                {
+                    bool flag2 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None;
+                    if (flag2)
+                    {
+                        num = 1;
+                        result = num;
+                        return result;
+                    }
+                    bool flag3 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
+                    if (flag3)
+                    {
+                        num = 2;
+                        bool flag7 = nodesRemaining != 0;
+                        if (flag7)
+                        {
+                            int num2 = -1640531527;
+                            Exception exc = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1;
+                            num = num2 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(exc, ref nodesRemaining) + (num << 6) + (num >> 2));
+                        }
+                        result = num;
+                        return result;
+                    }
+                }
+                num = 0;
+                bool flag8 = nodesRemaining != 0;
+                if (flag8)
+                {
+                    int num3 = -1640531527;
+                    T some = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1;
+                    num = num3 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<T>(some, ref nodesRemaining) + (num << 6) + (num >> 2));
+                }
+                result = num;
+                return result;
+            }
+            /// <summary>
+            /// Cases are ordered Some, then None, then exception, by tag difference. Two Nones
+            /// compare equal. Payloads inside the same case use the library's generic comparison.
+            /// </summary>
+            public int CompareTo(MaybeWithException.MaybeWithExc.OptionWithExc<T> obj)
+            {
+                bool flag = this != null;
+                int result;
+                if (flag)
+                {
+                    bool flag2 = obj != null;
+                    if (flag2)
+                    {
+                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                        bool flag3 = num == num2;
+                        if (flag3)
+                        {
+                            bool flag4 = !(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some);
+                            if (flag4)
+                            {
+                                bool flag5 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
+                                if (flag5)
+                                {
+                                    result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
+                                    return result;
+                                }
+                                result = 0;
+                                return result;
+                            }
+                            result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
+                            return result;
+                        }
+                        result = num - num2;
+                        return result;
+                    }
+                    else
+                    {
+                        result = 1;
+                    }
+                }
+                else
+                {
+                    result = -1;
+                }
+                return result;
+            }
+
+            /// <summary>
+            /// Prints one line for the outcome. x is printed only in the None case, so it can
+            /// describe the nodes that were searched. For the exception case only the message is
+            /// printed, not the full exception.
+            /// </summary>
+            public void print_value<U>(U x)
+            {
+                MaybeWithException.MaybeWithExc.OptionWithExc<T> optionWithExc = this;
+                bool flag = !(optionWithExc is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None);
+                if (flag)
+                {
+                    bool flag2 = !(optionWithExc is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase);
+                    if (flag2)
+                    {
+                        T some = (optionWithExc as MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)._Some1;
+                        Pervasives.printfn<FastFunc<T, Unit>>(new Format<FastFunc<T, Unit>, TextWriter, Unit, Unit, T>("This node is opened: %A")).Invoke(some);
+                    }
+                    else
+                    {
+                        Exception exc = (optionWithExc as MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)._Exc1;
+                        Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Exception- no node opened: %A")).Invoke(exc.Message);
+                    }
+                }
+                else
+                {
+                    Pervasives.printfn<FastFunc<U, Unit>>(new Format<FastFunc<U, Unit>, TextWriter, Unit, Unit, U>("All nodes are down: %A")).Invoke(x);
+                }
+            }
+
+            /// <summary>
+            /// Two Nones are always equal. Other cases must have matching tags and equal payloads,
+            /// and null is never equal.
+            /// </summary>
+            public bool Equals(MaybeWithException.MaybeWithExc.OptionWithExc<T> obj)
+            {
+                bool flag = this != null;
+                bool result;
+                if (flag)
+                {
+                    bool flag2 = obj != null;
+                    if (flag2)
+                    {
+                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                        bool flag3 = num == num2;
+                        if (flag3)
+                        {
+                            bool flag4 = !(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some);
+                            if (flag4)
+                            {
+                                bool flag5 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
+                                if (flag5)
+                                {
+                                    result = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
+                                    return result;
+                                }
+                                result = true;
+                                return result;
+                            }
+                            result = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
+                            return result;
+                        }
+                        else
+                        {
+                            result = false;
+                        }
+                    }
+                    else
+                    {
+                        result = false;
+                    }
+                }
+                else
+                {
+                    result = false;
+                }
+                return result;
+            }
+
+            public sealed override bool Equals(object obj)
+            {
+                bool result = !LanguagePrimitives.IntrinsicFunctions.TypeTestGeneric<MaybeWithException.MaybeWithExc.OptionWithExc<T>>(obj) ? false : this.Equals(LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<MaybeWithException.MaybeWithExc.OptionWithExc<T>>(obj));
+                return result;
+            }
+
+            [Serializable]
+            public class _Some : OptionWithExc<T>
+            {
+                public readonly T _Some1;
+                [DebuggerNonUserCode]
+                public _Some(T Some1)
+                {
+                    this._Some1 = Some1;
+                }
+            }
+
+            [Serializable]
+            public class _None : OptionWithExc<T>
+            {
+                [DebuggerNonUserCode]
+                public _None()
+                {
+                }
+            }
+
+            [Serializable]
+            public class ExceptionCase : OptionWithExc<T>
+            {
+                public readonly Exception _Exc1;
+                [DebuggerNonUserCode]
+                public ExceptionCase(Exception Exc1) : base()
+                {
+                    this._Exc1 = Exc1;
+                }
+            }
+        }
+    } 
+
+    /// <summary>
+    /// Wraps predicateWithExc so it can be passed as a function value to the search.
+    /// </summary>
+    [Serializable]
+    internal class NodePredicate : FastFunc<int, MaybeWithException.MaybeWithExc.BoolWithExcept<object>>
+    {
+        public NodePredicate()
+        {
+        }
+        public override MaybeWithException.MaybeWithExc.BoolWithExcept<object> Invoke(int node)
+        {
+            return MaybeWithException.predicateWithExc<object>(node);
+        }
+    }
+
+    /// <summary>
+    /// This has the same behaviour as NodePredicate: every node goes through predicateWithExc.
+    /// </summary>
+    [Serializable]
+    internal class DefaultNodePredicate : FastFunc<int, MaybeWithException.MaybeWithExc.BoolWithExcept<object>>
+    {
+        public DefaultNodePredicate()
+        {
+        }
+        public override MaybeWithException.MaybeWithExc.BoolWithExcept<object> Invoke(int node)
+        {
+            return MaybeWithException.predicateWithExc<object>(node);
+        }
+    }
+
+    [Serializable]
+    internal class FirstOkReplicaClosure : FastFunc<Unit, Async<MaybeWithException.MaybeWithExc.OptionWithExc<int>>>
+    {
+        public List<int> replicaNodes;
+
+        public AsyncBuilder _builder1;
+
+        public FirstOkReplicaClosure(List<int> replicaNodes, AsyncBuilder _builder1)
+        {
+            this.replicaNodes = replicaNodes;
+            this._builder1 = _builder1;
+        }
+        /// <summary>
+        /// The search itself runs as soon as this delayed body is invoked. The async value only
+        /// returns its finished result.
+        /// </summary>
+        public override Async<MaybeWithException.MaybeWithExc.OptionWithExc<int>> Invoke(Unit _delay2)
+        {
+            return _builder1.Return<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(MaybeWithException.MaybeWithExc.tryfindWithExc<int, object>(new NodePredicate(), replicaNodes));
+        }
+    }
+}
