@@ -10,7 +10,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Text;
 using WcfServiceLibraryVFP;
-using MaybeWithException;
+using static MaybeWithException;
 using ClientApp;
 
 public static partial class ArrOfNodesOption
@@ -118,6 +118,16 @@ public static partial class ArrOfNodesOption
         public static Choice<string, Exception> ErrorChoice
         {
             get { return ClientProgram2.DefaultChoice; }
+        }
+
+        public static Choice<U, E> bindE<T, E, U>(Choice<T, E> x, FastFunc<T, Choice<U, E>> f)
+        {
+            return TryOpenNode.OpenWithExc.bindE<T, E, U>(x, f);
+        }
+
+        public static string firstCho(Choice<string, Exception> x)
+        {
+            return TryOpenNode.OpenWithExc.ExtractChoice(x);
         }
 
         public static Choice<string, T> AccumulateStrings<T>(string acc1, string x)
@@ -903,6 +913,22 @@ public static partial class ArrOfNodesOption
                 // array is empty.
                 throw new System.Exception("No node opened ");
             }
+        }
+
+        /// <summary>
+        /// A channel to the replica at nodeUri; the factory is locked while it is created.
+        /// </summary>
+        public static IService1 channel(string nodeUri)
+        {
+            lock (ServiceChannelFactory)
+            {
+                return ServiceChannelFactory.CreateChannel(new EndpointAddress(nodeUri));
+            }
+        }
+
+        public static MaybeWithExc.BoolWithExcept<T> predicateWithExc<T>(string nodeUri, FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelTask)
+        {
+            return MaybeWithException.predicateWithExc<T, FastFunc<string, IService1>>(nodeUri, channelTask, new ChannelFactoryFunction());
         }
 
         public static Async<Choice<string, Exception>>[] allWcfArr(FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelTask)

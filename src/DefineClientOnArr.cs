@@ -4,8 +4,8 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using WcfServiceLibraryVFP;
-using Configuration;
-using TryOpenNode;
+using static Configuration;
+using static TryOpenNode;
 using ClientApp;
 
 public static partial class ClientWithTwoAcc
@@ -20,6 +20,20 @@ public static partial class ClientWithTwoAcc
         /// </summary>
         public static Async<Choice<A, Exception>>[] allWcfArr<A>(FastFunc<Tuple<FastFunc<string, IService1>, string>, A> channelTask)
             => ArrayModule.map<string[], Async<Choice<A, Exception>>>(new NodeArrayMapper<A>(channelTask), ConfigClient.ArrOfnodeAddress);
+
+        /// <summary>
+        /// A channel to the replica at nodeUri; the factory is locked while it is created.
+        /// </summary>
+        public static IService1 channel(string nodeUri)
+        {
+            lock (SharedChannelFactory)
+            {
+                return SharedChannelFactory.CreateChannel(new EndpointAddress(nodeUri));
+            }
+        }
+
+        public static OpenWithExc.OpenedRepNodesWithExc<Tuple<FastFunc<string, IService1>, string>> predicateWithExc(string nodeUri)
+            => OpenWithExc.predicateWithExc(nodeUri, new Tuple<FastFunc<string, IService1>, string>(new ChannelCreator(), nodeUri));
 
         [Serializable]
         internal class NodeArrayMapper<A> : FastFunc<string[], Async<Choice<A, Exception>>>

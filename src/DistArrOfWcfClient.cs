@@ -6,7 +6,7 @@ using System.IO;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Configuration;
-using MaybeWithException;
+using static MaybeWithException;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
@@ -150,6 +150,23 @@ public static partial class DistArrOfWcfClient
     {
       var resInVolatile = UnwrapOrRaise(x.Invoke(acc));
       return new SafeInvoker<T, U>(resInVolatile);
+    }
+
+    /// <summary>
+    /// onValue of what extract gives, or onError of the message when extract throws.
+    /// </summary>
+    public static U protect<T, U, V>(FSharp.FastFunc<T, U> onValue, FSharp.FastFunc<string, U> onError, FSharp.FastFunc<V, T> extract, V x)
+    {
+      T value;
+      try
+      {
+        value = extract.Invoke(x);
+      }
+      catch (Exception e)
+      {
+        return onError.Invoke(e.Message);
+      }
+      return onValue.Invoke(value);
     }
 
     public static string DefaultNode
@@ -477,6 +494,22 @@ public static partial class DistArrOfWcfClient
     /// <summary>
     /// Builds one deferred async per node group. No call is made until each async is started.
     /// </summary>
+    /// <summary>
+    /// A channel to the replica at nodeUri; the factory is locked while it is created.
+    /// </summary>
+    public static IService1 channel(string nodeUri)
+    {
+      lock (cf)
+      {
+        return cf.CreateChannel(new EndpointAddress(nodeUri));
+      }
+    }
+
+    public static MaybeWithExc.BoolWithExcept<T> predicateWithExc<T>(string nodeUri, FSharp.FastFunc<string, FSharp.FastFunc<FSharp.FastFunc<string, IService1>, Unit>> channelTask)
+    {
+      return MaybeWithException.predicateWithExc<T, FSharp.FastFunc<string, IService1>>(nodeUri, channelTask, new ChannelResolver());
+    }
+
     public static Async<MaybeWithExc.OptionWithExc<string>>[] allWcfArr(FSharp.FastFunc<string, FSharp.FastFunc<FSharp.FastFunc<string, IService1>, Unit>> channelTask)
     {
       return ArrayModule.map<string[], Async<MaybeWithExc.OptionWithExc<string>>>(new NodeArrayAsyncMapper(channelTask), ConfigClient.ArrOfnodeAddress);

@@ -45,6 +45,29 @@ public static class MaybeWithException
         return result;
     }
 
+    /// <summary>
+    /// A replica that is not open gives OpenCase(false), so the search goes on to the next one. An
+    /// open replica runs channelT on its address and channel and gives OpenCase(true). Anything
+    /// thrown comes back as the exception case, unwrapped as above.
+    /// </summary>
+    public static MaybeWithException.MaybeWithExc.BoolWithExcept<T> predicateWithExc<T, C>(string nodeUri, FastFunc<string, FastFunc<C, Unit>> channelT, C channel)
+    {
+        try
+        {
+            if (!TryOpenNode.OpenWithExc.isOpen(nodeUri))
+            {
+                return new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(false);
+            }
+            channelT.Invoke(nodeUri).Invoke(channel);
+            return new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(true);
+        }
+        catch (Exception ex)
+        {
+            Exception except = (ex is RuntimeWrappedException) ? (Exception)((RuntimeWrappedException)ex).WrappedException : ex;
+            return new MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except(except);
+        }
+    }
+
     [CompilationMapping(SourceConstructFlags.Value)]
     public static MaybeWithException.MaybeWithExc.OptionWithExc<int> firstOkNode
     {

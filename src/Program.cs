@@ -85,6 +85,23 @@ public static partial class Program
             backgroundWorker.RunWorkerAsync();
         }
 
+        /// <summary>
+        /// A channel to the replica at nodeUri from the shared factory; the factory is locked while
+        /// the channel is created.
+        /// </summary>
+        public static IService1 channel(string nodeUri)
+        {
+            lock (Program.RunClient.SharedChannelFactory)
+            {
+                return Program.RunClient.SharedChannelFactory.CreateChannel(new EndpointAddress(nodeUri));
+            }
+        }
+
+        public static MaybeWithException.MaybeWithExc.BoolWithExcept<T> predicateWithExc<T>(string nodeUri, FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelT)
+        {
+            return MaybeWithException.predicateWithExc<T, FastFunc<string, IService1>>(nodeUri, channelT, new Program.RunClient.ChannelResolver());
+        }
+
         [Serializable]
         internal class ChannelTaskInvoker : Microsoft.FSharp.Core.OptimizedClosures.FastFunc2<string, FastFunc<string, IService1>, Unit>
         {

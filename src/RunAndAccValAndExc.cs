@@ -34,6 +34,26 @@ public static partial class ClientWithTwoAcc
                 return u + firstC(acc);
         }
 
+        /// <summary>
+        /// The success text; "" when there are errors.
+        /// </summary>
+        public static string firstC(Choice<string, List<Exception>> acc)
+            => acc is Choice<string, List<Exception>>._Choice2_1 success ? success._Choice2_11 : "";
+
+        /// <summary>
+        /// A success on a success gives f acc value. The first failure starts the error list and later
+        /// failures are added after it, in node order; once there are errors, successes leave them.
+        /// </summary>
+        public static Choice<T, List<Exception>> AccumulateChoices<T>(FastFunc<Choice<T, List<Exception>>, FastFunc<T, T>> f, Choice<T, Exception> x, Choice<T, List<Exception>> acc)
+        {
+            List<Exception> errors = (acc as Choice<T, List<Exception>>._Choice2_2)?._Choice2_21;
+            if (x is Choice<T, Exception>._Choice2_2 failure)
+                return new Choice<T, List<Exception>>._Choice2_2(Seq.to_list<Exception>(System.Linq.Enumerable.Concat(errors ?? List<Exception>.Empty, new[] { failure._Choice2_21 })));
+            if (errors != null)
+                return acc;
+            return new Choice<T, List<Exception>>._Choice2_1(f.Invoke(acc).Invoke(((Choice<T, Exception>._Choice2_1)x)._Choice2_11));
+        }
+
         public static Choice<string, List<Exception>> resAccC => ClientState.AggregatedResult;
 
         public static Unit fromChoice => ClientState.PrintOutcome;

@@ -56,6 +56,42 @@ public static class TryOpenNode
 			try { return new Choice<U, Exception>._Choice2_1(tres.Invoke(x)); }
 			catch (System.Exception e) { return new Choice<U, Exception>._Choice2_2(e); }
 		}
+		/// <summary>
+		/// Passes a success value on to f; a failure is passed on as it is and f is not run.
+		/// </summary>
+		public static Choice<U, E> bindE<T, E, U>(Choice<T, E> x, FastFunc<T, Choice<U, E>> f)
+		{
+			if (x is Choice<T, E>._Choice2_1 success) return f.Invoke(success._Choice2_11);
+			return new Choice<U, E>._Choice2_2(((Choice<T, E>._Choice2_2)x)._Choice2_21);
+		}
+		/// <summary>
+		/// The success text, or the exception's message.
+		/// </summary>
+		public static string ExtractChoice(Choice<string, Exception> x)
+		{
+			if (x is Choice<string, Exception>._Choice2_1 success) return success._Choice2_11;
+			return ((Choice<string, Exception>._Choice2_2)x)._Choice2_21.Message;
+		}
+		/// <summary>
+		/// A replica is open when its address accepts a connection; opening a basicHttpBinding channel does not touch the network, so this is the check.
+		/// </summary>
+		public static bool isOpen(string nodeUri)
+		{
+			Uri uri = new Uri(nodeUri);
+			using (var client = new System.Net.Sockets.TcpClient())
+			{
+				try { client.Connect(uri.Host, uri.Port); return true; }
+				catch (System.Net.Sockets.SocketException) { return false; }
+			}
+		}
+		/// <summary>
+		/// None when the replica at nodeUri is not open, Some opened when it is; anything thrown (a malformed address) is returned as Exc.
+		/// </summary>
+		public static OpenedRepNodesWithExc<T> predicateWithExc<T>(string nodeUri, T opened)
+		{
+			try { return isOpen(nodeUri) ? new OpenedRepNodesWithExc<T>._Some(opened) : OpenedRepNodesWithExc<T>.None; }
+			catch (System.Exception e) { return new OpenedRepNodesWithExc<T>._Exc(e); }
+		}
 
 		[CompilationMapping(SourceConstructFlags.SumType)]
 		[System.Serializable]

@@ -1,7 +1,8 @@
+using System;
 using System.ServiceModel;
 
-using Configuration;
-using TryOpenNode;
+using static Configuration;
+using static TryOpenNode;
 using WcfServiceLibraryVFP;
 
 using Microsoft.FSharp.Core;
@@ -32,6 +33,21 @@ namespace Client
             return ArrayModule.map<string[], Async<Choice<A, System.Exception>>>(
                 new ChannelTaskMapper<A>(channelTask),
                 ConfigClient.ArrOfnodeAddress);
+        }
+
+        // channel to the replica at nodeUri; the factory is locked while it is created
+        public static IService1 channel(string nodeUri)
+        {
+            lock (ServiceChannelFactory)
+            {
+                return ServiceChannelFactory.CreateChannel(new EndpointAddress(nodeUri));
+            }
+        }
+
+        // the replica with its channel function when it is open
+        public static OpenWithExc.OpenedRepNodesWithExc<Tuple<FastFunc<string, IService1>, string>> predicateWithExc(string nodeUri)
+        {
+            return OpenWithExc.predicateWithExc(nodeUri, new Tuple<FastFunc<string, IService1>, string>(new ChannelFactoryFunc(), nodeUri));
         }
 
         [System.Serializable]

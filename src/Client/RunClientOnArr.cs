@@ -1,3 +1,4 @@
+using System;
 using System.Runtime;
 
 using Microsoft.FSharp.Core;
@@ -5,7 +6,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 
 using ClientApp;
-using TryOpenNode;
+using static TryOpenNode;
 
 namespace Client
 {

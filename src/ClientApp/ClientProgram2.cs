@@ -4,7 +4,7 @@ using System.Configuration;
 using System.IO;
 using System.ServiceModel;
 using System.Threading;
-using ArrOfNodesOption;
+using static ArrOfNodesOption;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;

@@ -5,7 +5,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Text;
-using Configuration;
+using static Configuration;
 using WcfServiceLibraryVFP;
 
 namespace ClientApp

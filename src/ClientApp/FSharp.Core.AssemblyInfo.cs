@@ -2,6 +2,6 @@ namespace ClientApp
 {
 	internal static class SearchDefaults
 	{
-		internal static readonly MaybeWithException.MaybeWithExc.OptionWithExc<int> FirstHit = MaybeWithException.MaybeWithExc.tryfindWithExc<int, object>(new MaybeWithException.DefaultNodePredicate(), Microsoft.FSharp.Collections.FSharpList<int>.Cons(0, Microsoft.FSharp.Collections.FSharpList<int>.Cons(0, Microsoft.FSharp.Collections.FSharpList<int>.Cons(0, Microsoft.FSharp.Collections.FSharpList<int>.Cons(0, Microsoft.FSharp.Collections.FSharpList<int>.Empty)))));
+		internal static readonly MaybeWithException.MaybeWithExc.OptionWithExc<int> FirstHit = MaybeWithException.MaybeWithExc.tryfindWithExc<int, object>(new MaybeWithException.DefaultNodePredicate(), Microsoft.FSharp.Collections.List<int>.Cons(0, Microsoft.FSharp.Collections.List<int>.Cons(0, Microsoft.FSharp.Collections.List<int>.Cons(0, Microsoft.FSharp.Collections.List<int>.Cons(0, Microsoft.FSharp.Collections.List<int>.Empty)))));
 	}
 }

@@ -8,6 +8,7 @@ using System.Threading;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Text;
 using WcfServiceLibraryVFP;
 
 namespace ClientApp
@@ -28,7 +29,7 @@ namespace ClientApp
         internal static readonly string ConnStr;
         internal static readonly int NodeCount;
         internal static readonly string[] ConfigKeys;
-        internal static readonly FSharpList<FSharpList<string>> NodeAddresses;
+        internal static readonly Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeAddresses;
         internal static readonly ChannelFactory<IService1> ServiceChannelFactory;
 
         // Methods
@@ -46,34 +47,34 @@ namespace ClientApp
 
             // Head throws if the list is empty, so at least one matching key must be configured.
             string firstKey = Program.ConfigClient.arrToList(new Program.ConfigClient.NodeKeysForAlt(), 1).Head;
-            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>(" findall list: %A")).Invoke(firstKey);
+            Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(" findall list: %A")).Invoke(firstKey);
 
             // Index 1 is the second element, so at least two addresses are required.
             string nodeAddress = Program.ConfigClient.NodeAddressesFor(1)[1];
-            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>(" na: %A")).Invoke(nodeAddress);
+            Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(" na: %A")).Invoke(nodeAddress);
 
-            NodeAddresses = SeqModule.ToList<FSharpList<string>>(SeqModule.Delay<FSharpList<string>>(new Program.ConfigClient.NodeAddressSeq()));
+            NodeAddresses = Seq.to_list<Microsoft.FSharp.Collections.List<string>>(Seq.delay<Microsoft.FSharp.Collections.List<string>>(new Program.ConfigClient.NodeAddressSeq()));
 
             // Head and [0] both throw when empty.
             string element = Program.ConfigClient.nodeAddress.Head[0];
-            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("elem: %A")).Invoke(element);
+            Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("elem: %A")).Invoke(element);
 
             int addressLength = Program.ConfigClient.nodeAddress.Length;
-            PrintfModule.PrintFormatLine<FSharpFunc<int, Unit>>(new PrintfFormat<FSharpFunc<int, Unit>, TextWriter, Unit, Unit, int>("new address len: %A")).Invoke(addressLength);
+            Pervasives.printfn<FastFunc<int, Unit>>(new Format<FastFunc<int, Unit>, TextWriter, Unit, Unit, int>("new address len: %A")).Invoke(addressLength);
 
             string binding = Program.ConfigClient.myNetBinding;
-            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("binding: %A")).Invoke(binding);
+            Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("binding: %A")).Invoke(binding);
 
             // The endpoint configuration name comes from the myNetBinding setting.
             ServiceChannelFactory = new ChannelFactory<IService1>(Program.ConfigClient.myNetBinding);
 
             string threadId = Thread.CurrentThread.ManagedThreadId.ToString();
-            PrintfModule.PrintFormatLine<FSharpFunc<string, Unit>>(new PrintfFormat<FSharpFunc<string, Unit>, TextWriter, Unit, Unit, string>("ThreadId main: %A")).Invoke(threadId);
+            Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("ThreadId main: %A")).Invoke(threadId);
 
-            IEnumerable<FSharpAsync<Unit>> calls = Program.RunClient.allWcfFor(new Program.RunClient.ChannelTaskInvoker());
-            // Blocks until every call has finished; if any call throws, Parallel cancels the rest
-            // and RunSynchronously rethrows here, inside the type initializer.
-            FSharpAsync.RunSynchronously(FSharpAsync.Parallel(calls), null, null);
+            IEnumerable<Async<Unit>> calls = Program.RunClient.allWcfFor(new Program.RunClient.ChannelTaskInvoker());
+            // Blocks until every call has finished; if any call throws, Async.Run rethrows it here,
+            // inside the type initializer.
+            Async.Run(Async.Parallel(calls), null, null);
             // Keeps the console open; true suppresses echoing the key.
             Console.ReadKey(true);
         }

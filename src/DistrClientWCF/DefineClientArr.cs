@@ -6,7 +6,7 @@ using WcfServiceLibraryVFP;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
-using MaybeWithException;
+using static MaybeWithException;
 
 namespace DistrClientWCF
 {
@@ -27,6 +27,20 @@ namespace DistrClientWCF
         public static List<Async<MaybeWithExc.OptionWithExc<string>>> allWcfArr(FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelT)
         {
             return Seq.to_list<Async<MaybeWithExc.OptionWithExc<string>>>(Seq.delay<Async<MaybeWithExc.OptionWithExc<string>>>(new ArrNodeSeqClosure(channelT)));
+        }
+        /// <summary>
+        /// A channel to the replica at nodeUri; the factory is locked while it is created.
+        /// </summary>
+        public static IService1 channel(string nodeUri)
+        {
+            lock (ArrChannelFactory)
+            {
+                return ArrChannelFactory.CreateChannel(new EndpointAddress(nodeUri));
+            }
+        }
+        public static MaybeWithExc.BoolWithExcept<T> predicateWithExc<T>(string nodeUri, FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelT)
+        {
+            return MaybeWithException.predicateWithExc<T, FastFunc<string, IService1>>(nodeUri, channelT, new ArrChannelClosure());
         }
 
         [Serializable()]

@@ -9,7 +9,7 @@ using WcfServiceLibraryVFP;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Text;
-using MaybeWithException;
+using static MaybeWithException;
 
 namespace DistrClientWCF
 {
