@@ -16,30 +16,29 @@ namespace ClientApp
 {
     internal static class ClientProgram2
     {
-        internal static readonly NameValueCollection AppSettings;
-        internal static readonly string NetBindingName;
-        internal static readonly string FileSerializationPath;
-        internal static readonly string FileName;
-        internal static readonly string ConnectionString;
-        internal static readonly int NodeCount;
-        internal static readonly string[] SettingKeys;
-        internal static readonly List<List<string>> NodeAddressLists;
-        internal static readonly string[][] NodeAddressArrays;
-        internal static readonly ChannelFactory<IService1> ServiceChannelFactory;
-        internal static readonly ChoiceResult[] ClientResults;
-        internal static readonly ChoiceResult EmptyChoice;
-        internal static readonly ChoiceResult AggregateOne;
-        internal static readonly ChoiceResult AggregateTwo;
-        internal static readonly ChoiceResult AggregateThree;
-        internal static readonly string ResultMessage;
-        internal static readonly string EmptyString;
-        internal static readonly ChoiceResult DefaultChoice;
+        internal static NameValueCollection AppSettings;
+        internal static string NetBindingName;
+        internal static string FileSerializationPath;
+        internal static string FileName;
+        internal static string ConnectionString;
+        internal static int NodeCount;
+        internal static string[] SettingKeys;
+        internal static List<List<string>> NodeAddressLists;
+        internal static string[][] NodeAddressArrays;
+        internal static ChannelFactory<IService1> ServiceChannelFactory;
+        internal static ChoiceResult[] ClientResults;
+        internal static ChoiceResult EmptyChoice;
+        internal static ChoiceResult AggregateOne;
+        internal static ChoiceResult AggregateTwo;
+        internal static ChoiceResult AggregateThree;
+        internal static string ResultMessage;
+        internal static string EmptyString;
+        internal static ChoiceResult DefaultChoice;
 
         /// <summary>
-        /// Static constructor: all work runs once, on first touch of the class, and it ends by
-        /// blocking on a key press, so any first access waits for console input.
+        /// All work runs here, and it ends by blocking on a key press.
         /// </summary>
-        static ClientProgram2()
+        public static void RunClient()
         {
             AppSettings = ConfigurationManager.AppSettings;
             NetBindingName = ConfigClient.AppSettings["myNetBinding"];
@@ -88,7 +87,7 @@ namespace ClientApp
             else
             {
                 // Any case other than Choice2_2 is cast to Choice2_1; a value of neither case
-                // makes this cast throw inside the static constructor.
+                // makes this cast throw.
                 ResultMessage = ((ChoiceResult._Choice2_1)aggregated)._Choice2_11;
             }
 

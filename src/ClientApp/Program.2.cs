@@ -15,26 +15,25 @@ namespace ClientApp
 {
     static internal class ClientStartup
     {
-        static readonly internal NameValueCollection AppSettings;
-        static readonly internal string NetBindingName;
-        static readonly internal string FileSerPath;
-        static readonly internal string FileName;
-        static readonly internal string ConnStr;
-        static readonly internal int NodeCount;
-        static readonly internal string[] ConfigKeys;
-        static readonly internal Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeLists;
-        static readonly internal string[][] ConfigRows;
-        static readonly internal System.ServiceModel.ChannelFactory<WcfServiceLibraryVFP.IService1> ServiceChannelFactory;
-        static readonly internal MaybeWithException.MaybeWithExc.OptionWithExc<string>[] ClientResults;
-        static readonly internal Microsoft.FSharp.Core.Choice<string, System.Exception[]> AggregateResult;
-        static readonly internal string EmptyText;
-        static readonly internal string AggregatedText;
+        static internal NameValueCollection AppSettings;
+        static internal string NetBindingName;
+        static internal string FileSerPath;
+        static internal string FileName;
+        static internal string ConnStr;
+        static internal int NodeCount;
+        static internal string[] ConfigKeys;
+        static internal Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeLists;
+        static internal string[][] ConfigRows;
+        static internal System.ServiceModel.ChannelFactory<WcfServiceLibraryVFP.IService1> ServiceChannelFactory;
+        static internal MaybeWithException.MaybeWithExc.OptionWithExc<string>[] ClientResults;
+        static internal Microsoft.FSharp.Core.Choice<string, System.Exception[]> AggregateResult;
+        static internal string EmptyText;
+        static internal string AggregatedText;
 
         /// <summary>
-        /// Everything runs inside the type initializer, so any exception here reaches callers
-        /// wrapped in a TypeInitializationException, and the class stays unusable afterwards.
+        /// Everything runs here, so any exception here reaches the caller.
         /// </summary>
-        static ClientStartup()
+        public static void RunClient()
         {
             AppSettings = ConfigurationManager.AppSettings;
             NetBindingName = ConfigClient.aps[@"myNetBinding"];
@@ -73,8 +72,7 @@ namespace ClientApp
             FastFunc<string, Unit> printAggregate = Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(@"rrrr: %A"));
             printAggregate.Invoke(RunClientArr.resAggr);
 
-            // Blocks with the key not echoed, so type initialization completes only after a key
-            // press.
+            // Blocks until a key is pressed; the key is not echoed.
             System.Console.ReadKey(true);
         }
     }

@@ -14,26 +14,23 @@ using WcfServiceLibraryVFP;
 namespace ClientApp
 {
     /// <summary>
-    /// All client work, including the service calls and the key wait, runs in this static
-    /// constructor, so it starts on first access to any AppConfig member and runs once per
-    /// AppDomain; an exception here surfaces as TypeInitializationException and leaves the type
-    /// unusable.
+    /// All client work, including the service calls and the key wait, runs in RunClient.
     /// </summary>
     internal static class AppConfig
     {
         // Fields
-        internal static readonly NameValueCollection AppSettings;
-        internal static readonly string NetBindingName;
-        internal static readonly string FileSerPath;
-        internal static readonly string FileName;
-        internal static readonly string ConnStr;
-        internal static readonly int NodeCount;
-        internal static readonly string[] ConfigKeys;
-        internal static readonly Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeAddresses;
-        internal static readonly ChannelFactory<IService1> ServiceChannelFactory;
+        internal static NameValueCollection AppSettings;
+        internal static string NetBindingName;
+        internal static string FileSerPath;
+        internal static string FileName;
+        internal static string ConnStr;
+        internal static int NodeCount;
+        internal static string[] ConfigKeys;
+        internal static Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeAddresses;
+        internal static ChannelFactory<IService1> ServiceChannelFactory;
 
         // Methods
-        static AppConfig()
+        public static void RunClient()
         {
             AppSettings = ConfigurationManager.AppSettings;
             NetBindingName = Program.ConfigClient.ConfigSettings["myNetBinding"];
@@ -72,8 +69,7 @@ namespace ClientApp
             Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("ThreadId main: %A")).Invoke(threadId);
 
             IEnumerable<Async<Unit>> calls = Program.RunClient.allWcfFor(new Program.RunClient.ChannelTaskInvoker());
-            // Blocks until every call has finished; if any call throws, Async.Run rethrows it here,
-            // inside the type initializer.
+            // Blocks until every call has finished; if any call throws, Async.Run rethrows it here.
             Async.Run(Async.Parallel(calls), null, null);
             // Keeps the console open; true suppresses echoing the key.
             Console.ReadKey(true);

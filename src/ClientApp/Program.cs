@@ -11,19 +11,18 @@ namespace ClientApp
 {
     internal static class ClientProgram
     {
-        internal static readonly ChannelFactory<IService1> ServiceFactory;
-        internal static readonly Choice<string, Exception>[] ParallelResults;
-        internal static readonly Choice<string, Exception> FirstChoice;
-        internal static readonly Choice<string, Exception> AggregatedChoice;
-        internal static readonly string ResultText;
-        internal static readonly string EmptyText;
-        internal static readonly Choice<string, Exception> BlankChoice;
+        internal static ChannelFactory<IService1> ServiceFactory;
+        internal static Choice<string, Exception>[] ParallelResults;
+        internal static Choice<string, Exception> FirstChoice;
+        internal static Choice<string, Exception> AggregatedChoice;
+        internal static string ResultText;
+        internal static string EmptyText;
+        internal static Choice<string, Exception> BlankChoice;
 
         /// <summary>
-        /// All client work runs in this static constructor, which fires on first touch of
-        /// ClientProgram before Main's body, so Main has nothing left to do.
+        /// All client work runs here; Main starts it.
         /// </summary>
-        static ClientProgram()
+        public static void RunClient()
         {
             ServiceFactory = new ChannelFactory<IService1>(Configuration.ConfigClient.myNetBinding);
             PrintLine("ThreadId main arr: %A", System.Threading.Thread.CurrentThread.ManagedThreadId.ToString());
@@ -63,8 +62,34 @@ namespace ClientApp
             Console.ReadKey(true);
         }
 
+        /// <summary>
+        /// Starts the client named by the first argument; Client when there is none.
+        /// </summary>
         internal static int Main(string[] argv)
         {
+            switch (argv.Length > 0 ? argv[0] : "Client")
+            {
+                case "Client": RunClient(); break;
+                case "ClientWithTwoAcc": ClientState.RunClient(); break;
+                case "ArrOfNodesOption": ClientProgram2.RunClient(); break;
+                case "DistArrOfWcfClient": ClientStartup.RunClient(); break;
+                case "DistrClientWCF": Startup.RunClient(); break;
+                case "Program": AppConfig.RunClient(); break;
+                case "MaybeWithException":
+                    if (argv.Length > 1)
+                    {
+                        List<int> nodes = Seq.to_list(System.Linq.Enumerable.Select(System.Linq.Enumerable.Skip(argv, 1), int.Parse));
+                        MaybeWithException.firstOkReplica(nodes).print_value(nodes);
+                    }
+                    else
+                    {
+                        MaybeWithException.firstOkNode.print_value<Unit>(null);
+                    }
+                    break;
+                default:
+                    Console.WriteLine("Clients: Client, ClientWithTwoAcc, ArrOfNodesOption, DistArrOfWcfClient, DistrClientWCF, Program, MaybeWithException [node numbers]");
+                    return 1;
+            }
             return 0; // return an integer exit code
         }
 

@@ -13,33 +13,32 @@ using WcfServiceLibraryVFP;
 namespace ClientApp
 {
     /// <summary>
-    /// Static holder for the configuration read at startup; the static constructor also runs the
-    /// whole client, so first touching any member prints, calls every node and blocks on a key
-    /// press.
+    /// Static holder for the configuration read at startup; RunClient also runs the whole client:
+    /// it prints, calls every node and blocks on a key press.
     /// </summary>
     internal static class Startup
     {
         /// The app.config app settings are read.
-        internal static readonly NameValueCollection AppSettings;
+        internal static NameValueCollection AppSettings;
         /// The key value for myNetBinding is read from app config.
-        internal static readonly string NetBindingName;
+        internal static string NetBindingName;
         /// The value of fileSerPath is read from app config.
-        internal static readonly string FileSerPath;
-        internal static readonly string FileName;
-        internal static readonly string ConnectionString;
-        internal static readonly int NodeCount;
+        internal static string FileSerPath;
+        internal static string FileName;
+        internal static string ConnectionString;
+        internal static int NodeCount;
         /// An array of all the keys in app config file.
-        internal static readonly string[] SettingKeys;
+        internal static string[] SettingKeys;
         /// Node address : the values of all keys
-        internal static readonly List<List<string>> NodeAddressList;
-        internal static readonly string[][] NodeAddressArray;
+        internal static List<List<string>> NodeAddressList;
+        internal static string[][] NodeAddressArray;
         /// the channel factory  ChannelFactory<IService1>
-        internal static readonly ChannelFactory<IService1> PrimaryChannelFactory;
+        internal static ChannelFactory<IService1> PrimaryChannelFactory;
         /// the second channel factory  ChannelFactory<IService1>
-        internal static readonly ChannelFactory<IService1> SecondaryChannelFactory;
-        internal static readonly MaybeWithException.MaybeWithExc.OptionWithExc<string>[] ParallelResults;
+        internal static ChannelFactory<IService1> SecondaryChannelFactory;
+        internal static MaybeWithException.MaybeWithExc.OptionWithExc<string>[] ParallelResults;
 
-        static Startup()
+        public static void RunClient()
         {
             AppSettings = ConfigurationManager.AppSettings;
             // These settings are read through DistrClientWCF.ConfigClient, not through AppSettings
@@ -49,7 +48,7 @@ namespace ClientApp
             FileName = DistrClientWCF.ConfigClient.AppSettings["fileName"];
             ConnectionString = DistrClientWCF.ConfigClient.AppSettings["connStr"];
             // Convert.ToInt32 returns 0 for a missing key, which later yields an empty node range;
-            // a non-numeric value throws and fails the type initializer.
+            // a non-numeric value throws.
             NodeCount = Convert.ToInt32(DistrClientWCF.ConfigClient.AppSettings["numberOfNodes"]);
             SettingKeys = DistrClientWCF.ConfigClient.AppSettings.AllKeys;
             // Each inner list holds the setting values whose keys start with "node" plus the node
