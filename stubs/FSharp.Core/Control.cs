@@ -52,12 +52,16 @@ namespace Microsoft.FSharp.Control
             return task.Result;
         }
 
-        /// <summary>Runs the computations at the same time on the thread pool; the results keep their order.</summary>
+        /// <summary>
+        /// Runs the computations at the same time; the results keep their order. Each gets a thread
+        /// of its own, since a child that blocks on a call would otherwise hold a pool thread that
+        /// the call's own I/O needs (Mono's pool grows slowly).
+        /// </summary>
         public static Async<T[]> Parallel<T>(IEnumerable<Async<T>> computations)
         {
             return new Async<T[]>(() =>
             {
-                Task<T>[] tasks = computations.Select(computation => Task.Run(computation.Body)).ToArray();
+                Task<T>[] tasks = computations.Select(computation => Task.Factory.StartNew(computation.Body, TaskCreationOptions.LongRunning)).ToArray();
                 Await(tasks, -1);
                 return tasks.Select(task => task.Result).ToArray();
             });
