@@ -1027,9 +1027,9 @@ public static partial class ArrOfNodesOption
     {
         public static bool predicate<T>(T x, int i)
         {
-            // Prefix match on the text of x: for i = 2 the key node2 and any key that starts with
-            // it match.
-            return x.ToString().StartsWith("node" + Convert.ToString(i));
+            // Matches the text of x: for i = 2 the key node2 and any key that starts with it and
+            // goes on with no digit.
+            return System.Text.RegularExpressions.Regex.IsMatch(x.ToString(), "^node" + Convert.ToString(i) + "(?![0-9])");
         }
 
         /// <summary>

@@ -621,16 +621,16 @@ public static partial class DistArrOfWcfClient
     }
 
     /// <summary>
-    /// Matches by prefix "node" + i, so for i = 1 the keys "node1", "node1a" and "node10" all
-    /// match. With ten or more nodes, node 1's group also picks up node 10's addresses.
+    /// Matches "node" + i when no digit follows, so for i = 1 the keys "node1" and "node1a"
+    /// match and "node10" does not.
     /// </summary>
     public static bool predicate<T>(T x, int i)
     {
-      return x.ToString().StartsWith("node" + System.Convert.ToString(i));
+      return System.Text.RegularExpressions.Regex.IsMatch(x.ToString(), "^node" + System.Convert.ToString(i) + "(?![0-9])");
     }
 
     /// <summary>
-    /// Lists every app-settings key whose name starts with "node" + i. The keys come back in the
+    /// Lists every app-settings key that belongs to node i. The keys come back in the
     /// order of AllKeys. When no key matches, the result is an empty array, never null.
     /// </summary>
     public static string[] FindNodeKeys(int i)

@@ -390,12 +390,12 @@ public static partial class Program
         }
 
         /// <summary>
-        /// This is a prefix test, so for i = 1 the keys "node1a" and "node10" both match; with ten
-        /// or more nodes, node 1 also picks up node 10's keys.
+        /// A key belongs to node i when it starts with "node" + i and no digit follows, so for i = 1
+        /// the key "node1a" matches and "node10a" does not.
         /// </summary>
         public static bool predicate<T>(T x, int i)
         {
-            return x.ToString().StartsWith("node" + Convert.ToString(i));
+            return System.Text.RegularExpressions.Regex.IsMatch(x.ToString(), "^node" + Convert.ToString(i) + "(?![0-9])");
         }
 
         public static string[] FindNodeKeys(int i)

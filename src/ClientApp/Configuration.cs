@@ -43,12 +43,12 @@ public static class Configuration
         }
 
         /// <summary>
-        /// Matches by prefix, so for i = 1 the keys "node1" and "node10" both start with "node1"
-        /// and both are selected; key names must keep node numbers from prefixing one another.
+        /// Matches "node" + i when no digit follows, so for i = 1 the key "node1" is selected and
+        /// "node10" is not.
         /// </summary>
         public static bool predicate<T>(T x, int i)
         {
-            return x.ToString().StartsWith("node" + Convert.ToString(i));
+            return System.Text.RegularExpressions.Regex.IsMatch(x.ToString(), "^node" + Convert.ToString(i) + "(?![0-9])");
         }
 
         public static string[] FindNodeKeys(int i)

@@ -51,8 +51,8 @@ namespace ClientApp
             // a non-numeric value throws.
             NodeCount = Convert.ToInt32(DistrClientWCF.ConfigClient.AppSettings["numberOfNodes"]);
             SettingKeys = DistrClientWCF.ConfigClient.AppSettings.AllKeys;
-            // Each inner list holds the setting values whose keys start with "node" plus the node
-            // number, for node numbers 1 to numberOfNodes.
+            // Each inner list holds the setting values whose keys are "node" plus the node number
+            // and no further digit, for node numbers 1 to numberOfNodes.
             NodeAddressList = Seq.to_list<List<string>>(Seq.delay<List<string>>(new DistrClientWCF.ConfigClient.NodeListRangeClosure()));
             NodeAddressArray = Seq.to_array<string[]>(Seq.delay<string[]>(new DistrClientWCF.ConfigClient.NodeIndexRangeClosure()));
 

@@ -38,12 +38,12 @@ namespace DistrClientWCF
             get { return ClientApp.Startup.SettingKeys; }
         }
         /// <summary>
-        /// Prefix match, so for i = 1 the keys "node1a" and also "node10", "node12" all match; with
-        /// ten or more nodes node 1 also picks up the keys of nodes 10 and up.
+        /// Matches "node" + i when no digit follows, so for i = 1 the key "node1a" matches and
+        /// "node10", "node12" do not.
         /// </summary>
         public static bool predicate<T>(T x,int i)
         {
-            return (x.ToString()).StartsWith("node"+Convert.ToString(i));
+            return System.Text.RegularExpressions.Regex.IsMatch(x.ToString(), "^node" + Convert.ToString(i) + "(?![0-9])");
         }
         /// <summary>
         /// Keys come back in AppSettings order; an unmatched index gives an empty array.
