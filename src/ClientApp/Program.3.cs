@@ -46,8 +46,8 @@ namespace ClientApp
             string firstKey = Program.ConfigClient.arrToList(new Program.ConfigClient.NodeKeysForAlt(), 1).Head;
             Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(" findall list: %A")).Invoke(firstKey);
 
-            // Index 1 is the second element, so at least two addresses are required.
-            string nodeAddress = Program.ConfigClient.NodeAddressesFor(1)[1];
+            // The second address of node 1, or null when node 1 has only one.
+            string nodeAddress = System.Linq.Enumerable.ElementAtOrDefault(Program.ConfigClient.NodeAddressesFor(1), 1);
             Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(" na: %A")).Invoke(nodeAddress);
 
             NodeAddresses = Seq.to_list<Microsoft.FSharp.Collections.List<string>>(Seq.delay<Microsoft.FSharp.Collections.List<string>>(new Program.ConfigClient.NodeAddressSeq()));

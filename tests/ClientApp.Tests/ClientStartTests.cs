@@ -122,15 +122,33 @@ namespace ClientApp.Tests
         /// Mono's Console.ReadKey waits for a key only on a terminal, so this client runs under
         /// script(1), which gives it one; the key goes in once the delayed replies have printed.
         /// </summary>
+        private static string RunProgram(string exe)
+        {
+            const string replyLine = "Opened results and threadId: \"";
+            string output = Run(new[] { Node1b, Node2a, Node2b, Node3a }, "script", "-qfec \"mono '" + exe + "' Program\" /dev/null",
+                text => text.Split(new[] { replyLine }, StringSplitOptions.None).Length > 3).Output;
+            foreach (string node in new[] { Node1b, Node2a, Node3a })
+                Assert.Contains(replyLine + Reply(node, "Test from " + node + "  "), output);
+            return output;
+        }
+
+        /// <summary>
+        /// Copies the client beside a config whose node 1 has the one address 1b.
+        /// </summary>
+        private static string ExeWithNode1bOnly()
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ClientApp.Node1bOnly")).FullName;
+            foreach (string file in new[] { "ClientApp.exe", "FSharp.Core.dll", "WcfServiceLibraryVFP.exe" })
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(folder, file), true);
+            File.WriteAllLines(Path.Combine(folder, "ClientApp.exe.config"), File.ReadAllLines(Exe + ".config").Where(line => !line.Contains("\"node1a\"")));
+            return Path.Combine(folder, "ClientApp.exe");
+        }
+
         [Fact]
         public void ProgramPrintsTheDelayedRepliesWhileWaitingForTheKey()
         {
-            const string replyLine = "Opened results and threadId: \"";
-            string output = Run(new[] { Node1b, Node2a, Node2b, Node3a }, "script", "-qfec \"mono '" + Exe + "' Program\" /dev/null",
-                text => text.Split(new[] { replyLine }, StringSplitOptions.None).Length > 3).Output;
-            Assert.Contains(" na: \"" + Node1b + "\"", output);
-            foreach (string node in new[] { Node1b, Node2a, Node3a })
-                Assert.Contains(replyLine + Reply(node, "Test from " + node + "  "), output);
+            Assert.Contains(" na: \"" + Node1b + "\"", RunProgram(Exe));
+            Assert.Contains(" na: null", RunProgram(ExeWithNode1bOnly()));
         }
 
         [Fact]
