@@ -492,9 +492,6 @@ public static partial class DistArrOfWcfClient
     }
 
     /// <summary>
-    /// Builds one deferred async per node group. No call is made until each async is started.
-    /// </summary>
-    /// <summary>
     /// A channel to the replica at nodeUri; the factory is locked while it is created.
     /// </summary>
     public static IService1 channel(string nodeUri)
@@ -510,6 +507,9 @@ public static partial class DistArrOfWcfClient
       return MaybeWithException.predicateWithExc<T, FSharp.FastFunc<string, IService1>>(nodeUri, channelTask, new ChannelResolver());
     }
 
+    /// <summary>
+    /// Builds one deferred async per node group. No call is made until each async is started.
+    /// </summary>
     public static Async<MaybeWithExc.OptionWithExc<string>>[] allWcfArr(FSharp.FastFunc<string, FSharp.FastFunc<FSharp.FastFunc<string, IService1>, Unit>> channelTask)
     {
       return ArrayModule.map<string[], Async<MaybeWithExc.OptionWithExc<string>>>(new NodeArrayAsyncMapper(channelTask), ConfigClient.ArrOfnodeAddress);
