@@ -81,10 +81,10 @@ public static class MaybeWithException
     /// </summary>
     public static MaybeWithException.MaybeWithExc.OptionWithExc<int> firstOkReplica(List<int> replicaNodes)
     {
-        AsyncBuilder _builder1 = Pervasives.@async;
+        AsyncBuilder builder = Pervasives.@async;
         return Async.Run<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(
-            _builder1.Delay<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(
-                new MaybeWithException.FirstOkReplicaClosure(replicaNodes, _builder1)), null, null);
+            builder.Delay<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(
+                new MaybeWithException.FirstOkReplicaClosure(replicaNodes, builder)), null, null);
     }
 
     [CompilationMapping(SourceConstructFlags.Module)]
@@ -808,20 +808,20 @@ public static class MaybeWithException
     {
         public List<int> replicaNodes;
 
-        public AsyncBuilder _builder1;
+        public AsyncBuilder builder;
 
-        public FirstOkReplicaClosure(List<int> replicaNodes, AsyncBuilder _builder1)
+        public FirstOkReplicaClosure(List<int> replicaNodes, AsyncBuilder builder)
         {
             this.replicaNodes = replicaNodes;
-            this._builder1 = _builder1;
+            this.builder = builder;
         }
         /// <summary>
         /// The search itself runs as soon as this delayed body is invoked. The async value only
         /// returns its finished result.
         /// </summary>
-        public override Async<MaybeWithException.MaybeWithExc.OptionWithExc<int>> Invoke(Unit _delay2)
+        public override Async<MaybeWithException.MaybeWithExc.OptionWithExc<int>> Invoke(Unit dummy)
         {
-            return _builder1.Return<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(MaybeWithException.MaybeWithExc.tryfindWithExc<int, object>(new NodePredicate(), replicaNodes));
+            return builder.Return<MaybeWithException.MaybeWithExc.OptionWithExc<int>>(MaybeWithException.MaybeWithExc.tryfindWithExc<int, object>(new NodePredicate(), replicaNodes));
         }
     }
 }

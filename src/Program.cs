@@ -183,9 +183,9 @@ public static partial class Program
 
             public override Async<Unit> Invoke(List<string> nodeReplicationList)
             {
-                AsyncBuilder _builder = Pervasives.@async;
+                AsyncBuilder builder = Pervasives.@async;
                 // Delay defers the replica search until the async is run, not when it is created.
-                return _builder.Delay<Unit>(new Program.RunClient.NodeReplicationWorkflow(this.channelT, nodeReplicationList, _builder));
+                return builder.Delay<Unit>(new Program.RunClient.NodeReplicationWorkflow(this.channelT, nodeReplicationList, builder));
             }
         }
 
@@ -196,22 +196,22 @@ public static partial class Program
 
             public List<string> nodeReplicationList;
 
-            public AsyncBuilder _builder3;
+            public AsyncBuilder builder;
 
-            public NodeReplicationWorkflow(FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelT, List<string> nodeReplicationList, AsyncBuilder _builder3)
+            public NodeReplicationWorkflow(FastFunc<string, FastFunc<FastFunc<string, IService1>, Unit>> channelT, List<string> nodeReplicationList, AsyncBuilder builder)
             {
                 this.channelT = channelT;
                 this.nodeReplicationList = nodeReplicationList;
-                this._builder3 = _builder3;
+                this.builder = builder;
             }
 
-            public override Async<Unit> Invoke(Unit _delay4)
+            public override Async<Unit> Invoke(Unit dummy)
             {
                 // The search result is dropped; this async only produces the side effects of
                 // trying the replicas.
                 MaybeWithException.MaybeWithExc.tryfindWithExc<string, object>(new Program.RunClient.LoggingNodePredicate(this.channelT), this.nodeReplicationList);
                 // Zero completes the workflow with unit.
-                return this._builder3.Zero();
+                return this.builder.Zero();
             }
         }
 
@@ -278,7 +278,7 @@ public static partial class Program
                 this.channel = channel;
             }
 
-            public override Unit Invoke(System.ComponentModel.DoWorkEventArgs _arg1)
+            public override Unit Invoke(System.ComponentModel.DoWorkEventArgs args)
             {
                 // Runs on the worker thread; the 5000 ms wait makes each request start about five
                 // seconds after its worker does.

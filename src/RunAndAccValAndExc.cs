@@ -9,14 +9,11 @@ public static partial class ClientWithTwoAcc
 {
     public static partial class RunAndAccValAndExc
     {
-        public static string channelTask(FastFunc<string, WcfServiceLibraryVFP.IService1> _arg2_0, string _arg2_1)
+        public static string channelTask(FastFunc<string, WcfServiceLibraryVFP.IService1> channel, string nodeUri)
         {
-            Tuple<FastFunc<string, WcfServiceLibraryVFP.IService1>, string> pair = new Tuple<FastFunc<string, WcfServiceLibraryVFP.IService1>, string>(_arg2_0, _arg2_1);
-            string item3 = pair.Item2;
-            FastFunc<string, WcfServiceLibraryVFP.IService1> item2 = pair.Item1;
             // Resolves a proxy for the node address and calls it once, tagging the message with
             // that same address so each reply shows which replica produced it.
-            return item2.Invoke(item3).MyOperation1("From node server:" + item3);
+            return channel.Invoke(nodeUri).MyOperation1("From node server:" + nodeUri);
         }
 
         /// <summary>

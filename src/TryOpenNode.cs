@@ -443,24 +443,15 @@ public static class TryOpenNode
 			{
 				if(this is _Some)
 				{
-					var _Some1 = ((_Some)this)._Some1;
-					FastFunc<T, Unit> f = Pervasives.printfn<FastFunc<T, Unit>>(new Format<FastFunc<T, Unit>, System.IO.TextWriter, Unit, Unit, T>("This node (from the array) is opened: %A"));
-					var _x = _Some1;
-					f.Invoke(_x);
+					Pervasives.printfn<FastFunc<T, Unit>>(new Format<FastFunc<T, Unit>, System.IO.TextWriter, Unit, Unit, T>("This node (from the array) is opened: %A")).Invoke(((_Some)this)._Some1);
 					return;
 				}
 				if (this is _None)
 				{
-					var f = Pervasives.printfn<FastFunc<U, Unit>>(new Format<FastFunc<U, Unit>, System.IO.TextWriter, Unit, Unit, U>("All nodes are down: %A"));
-					var _x = x;
-					f.Invoke(_x);
+					Pervasives.printfn<FastFunc<U, Unit>>(new Format<FastFunc<U, Unit>, System.IO.TextWriter, Unit, Unit, U>("All nodes are down: %A")).Invoke(x);
 					return;
 				}
-				var _Exc1 = ((_Exc)this)._Exc1;
-				FastFunc<string, Unit> f1 = Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, System.IO.TextWriter, Unit, Unit, string>("Exception- no node opened: %A"));
-				var _x1 = _Exc1.Message;
-				f1.Invoke(_x1);
-				return;
+				Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, System.IO.TextWriter, Unit, Unit, string>("Exception- no node opened: %A")).Invoke(((_Exc)this)._Exc1.Message);
 			}
 			public bool Equals(OpenedRepNodesWithExc<T> obj)
 			{

@@ -13,26 +13,14 @@ namespace Client
     public static class RunClientOnArr
     { 
         // string -> ChannelFactory -> ClientChannel -> service-result
-        public static string channelTask(
-            FastFunc<string, WcfServiceLibraryVFP.IService1> _arg1_0, 
-            string _arg1_1
-            )
+        public static string channelTask(FastFunc<string, WcfServiceLibraryVFP.IService1> channel, string nodeUri)
         {
-            // Packing the two arguments into a tuple and unpacking them changes nothing; uri is
-            // the node address and cM builds a client for it.
-            Tuple<FastFunc<string, WcfServiceLibraryVFP.IService1>, string> d = 
-                new Tuple<FastFunc<string, WcfServiceLibraryVFP.IService1>, string>(_arg1_0, _arg1_1);
-
-            Tuple<FastFunc<string, WcfServiceLibraryVFP.IService1>, string> e = d;
-            var uri = e.Item2;
-            var cM = e.Item1;
             // The node address is sent in the request text, so each reply can be traced to the
             // node that answered.
-            var res = cM.Invoke(uri).MyOperation1($"From node server:{uri}");
-            FastFunc<string, Unit> _fsX = Pervasives.printfn<FastFunc<string, Unit>>(
-                new Microsoft.FSharp.Text.Format<FastFunc<string, Unit>, System.IO.TextWriter, Unit, Unit, string>("Opened results arr and threadId: %A"));
+            var res = channel.Invoke(nodeUri).MyOperation1($"From node server:{nodeUri}");
             // The thread id is printed next to the reply to show which pool thread ran each group.
-            _fsX.Invoke($"{res}  {System.Threading.Thread.CurrentThread.ManagedThreadId}");
+            Pervasives.printfn<FastFunc<string, Unit>>(
+                new Microsoft.FSharp.Text.Format<FastFunc<string, Unit>, System.IO.TextWriter, Unit, Unit, string>("Opened results arr and threadId: %A")).Invoke($"{res}  {System.Threading.Thread.CurrentThread.ManagedThreadId}");
             return res;
         }
 
