@@ -16,16 +16,15 @@ public static class MaybeWithException
         MaybeWithException.MaybeWithExc.BoolWithExcept<T> result;
         try
         {
-            int num = node;
             // Node numbers above 5 count as open and 0 counts as closed. Every other value,
             // including 1 to 5 and all negatives, throws and comes back as the exception case
             // instead of escaping. For example, 6 gives OpenCase(true), 0 gives OpenCase(false),
             // and 3 gives _Except with the message "Generated error on node 3".
-            if (num > 5)
+            if (node > 5)
             {
                 result = new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(true);
             }
-            else if (num == 0)
+            else if (node == 0)
             {
                 result = new MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase(false);
             }
@@ -100,30 +99,26 @@ public static class MaybeWithException
         {
             while (true)
             {
-                List<T> fsharpList = l;
-                if (fsharpList is List<T>._Empty)
+                if (l is List<T>._Empty)
                 {
                     break;
                 }
-                List<T> tail = (fsharpList as List<T>._Cons).__Tail;
-                T item = (fsharpList as List<T>._Cons).__Head;
+                List<T> tail = (l as List<T>._Cons).__Tail;
+                T item = (l as List<T>._Cons).__Head;
                 MaybeWithException.MaybeWithExc.BoolWithExcept<U> boolWithExcept = f.Invoke(item);
                 // The exception case is tested first. The later cast to OpenCase is only valid
                 // because a check result is always one of the two cases.
-                bool flag = boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except;
                 MaybeWithException.MaybeWithExc.OptionWithExc<T> result;
-                if (flag)
+                if (boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)
                 {
                     Exception except = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)._Except1;
                     result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase(except);
                 }
                 else
                 {
-                    bool flag2 = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag;
-                    if (flag2)
+                    if ((boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag)
                     {
-                        result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(item);
-                        return result;
+                        return new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(item);
                     }
                     // A false result moves on to the tail. This is a loop, not recursion, so a
                     // long list does not deepen the stack.
@@ -166,7 +161,7 @@ public static class MaybeWithException
                 {
                     // The tag is 1 for the exception case and 0 otherwise, matching tag_OC and
                     // tag_Except.
-                    return (!(this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)) ? 0 : 1;
+                    return (!(this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)) ? tag_OC : tag_Except;
                 }
             }
 
@@ -245,33 +240,28 @@ public static class MaybeWithException
             {
                 int num = 0;
                 nodesRemaining--;
-                bool flag = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
                 int result;
-                if (flag)
+                if (this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)
                 {
-                    num = 0;
-                    bool flag2 = nodesRemaining != 0;
-                    if (flag2)
+                    num = tag_OC;
+                    if (nodesRemaining != 0)
                     {
-                        int num2 = -1640531527;
                         bool oc = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
                         nodesRemaining--;
                         // Mixes the payload into the running value: for an open flag, 1 or 0, plus
                         // the value shifted left 6 and the value shifted right 2, plus the fixed
                         // constant. Int arithmetic here wraps on overflow and does not throw.
-                        num = num2 + ((oc ? 1 : 0) + (num << 6) + (num >> 2));
+                        num = -1640531527 + ((oc ? 1 : 0) + (num << 6) + (num >> 2));
                     }
                     result = num;
                 }
                 else
                 {
-                    num = 1;
-                    bool flag3 = nodesRemaining != 0;
-                    if (flag3)
+                    num = tag_Except;
+                    if (nodesRemaining != 0)
                     {
-                        int num3 = -1640531527;
                         Exception except = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1;
-                        num = num3 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(except, ref nodesRemaining) + (num << 6) + (num >> 2));
+                        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(except, ref nodesRemaining) + (num << 6) + (num >> 2));
                     }
                     result = num;
                 }
@@ -284,43 +274,32 @@ public static class MaybeWithException
             /// </summary>
             public int CompareTo(MaybeWithException.MaybeWithExc.BoolWithExcept<T> obj)
             {
-                bool flag = this != null;
                 int result;
-                if (flag)
+                if (this != null)
                 {
-                    bool flag2 = obj != null;
-                    if (flag2)
+                    if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
-                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
-                        bool flag3 = num == num2;
-                        if (flag3)
+                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        if (num == num2)
                         {
-                            bool flag4 = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
-                            if (flag4)
+                            if (this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)
                             {
-                                bool ocOC = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
-                                bool ocOC2 = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag;
-                                bool flag5 = (ocOC ? 1 : 0) < (ocOC2 ? 1 : 0);
-                                if (flag5)
+                                bool thisFlag = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
+                                bool objFlag = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag;
+                                if ((thisFlag ? 1 : 0) < (objFlag ? 1 : 0))
                                 {
-                                    result = -1;
-                                    return result;
+                                    return -1;
                                 }
-                                bool flag6 = (ocOC ? 1 : 0) > (ocOC2 ? 1 : 0);
-                                if (flag6)
+                                if ((thisFlag ? 1 : 0) > (objFlag ? 1 : 0))
                                 {
-                                    result = 1;
-                                    return result;
+                                    return 1;
                                 }
-                                result = 0;
-                                return result;
+                                return 0;
                             }
-                            result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
-                            return result;
+                            return LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
                         }
-                        result = num - num2;
-                        return result;
+                        return num - num2;
                     }
                     else
                     {
@@ -340,20 +319,16 @@ public static class MaybeWithException
             /// </summary>
             public bool Equals(MaybeWithException.MaybeWithExc.BoolWithExcept<T> obj)
             {
-                bool flag = this != null;
                 bool result;
-                if (flag)
+                if (this != null)
                 {
-                    bool flag2 = obj != null;
-                    if (flag2)
+                    if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
-                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? 1 : 0;
-                        bool flag3 = num == num2;
-                        if (flag3)
+                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        if (num == num2)
                         {
-                            bool flag4 = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase;
-                            result = flag4 ? ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag == ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag : LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
+                            result = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase ? ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag == ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag : LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
                         }
                         else
                         {
@@ -424,29 +399,22 @@ public static class MaybeWithException
             {
                 while (true)
                 {
-                    int num = i;
-                    T[] array = this.arr;
-                    // The length is read again on every pass, so this loop reads the array field
-                    // each time instead of taking a copy of it.
-                    if (num >= array.Length)
+                    if (i >= this.arr.Length)
                     {
                         break;
                     }
                     MaybeWithException.MaybeWithExc.BoolWithExcept<U> boolWithExcept = this.Predicate.Invoke(this.arr[i]);
-                    bool flag = boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except;
                     MaybeWithException.MaybeWithExc.OptionWithExc<T> result;
-                    if (flag)
+                    if (boolWithExcept is MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)
                     {
                         Exception except = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>._Except)._Except1;
                         result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase(except);
                     }
                     else
                     {
-                        bool flag2 = (boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag;
-                        if (flag2)
+                        if ((boolWithExcept as MaybeWithException.MaybeWithExc.BoolWithExcept<U>.OpenCase).Flag)
                         {
-                            result = new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(this.arr[i]);
-                            return result;
+                            return new MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some(this.arr[i]);
                         }
                         i++;
                         continue;
@@ -481,7 +449,7 @@ public static class MaybeWithException
                 [DebuggerNonUserCode]
                 get
                 {
-                    return (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase) ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
+                    return (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase) ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
                 }
             }
 
@@ -571,41 +539,30 @@ public static class MaybeWithException
             {
                 int num = 0;
                 nodesRemaining--;
-                int result;
                 if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                 {
-                    bool flag2 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None;
-                    if (flag2)
+                    if (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)
                     {
-                        num = 1;
-                        result = num;
-                        return result;
+                        return tag_None;
                     }
-                    bool flag3 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
-                    if (flag3)
+                    if (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)
                     {
-                        num = 2;
-                        bool flag7 = nodesRemaining != 0;
-                        if (flag7)
+                        num = tag_Exc;
+                        if (nodesRemaining != 0)
                         {
-                            int num2 = -1640531527;
                             Exception exc = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1;
-                            num = num2 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(exc, ref nodesRemaining) + (num << 6) + (num >> 2));
+                            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(exc, ref nodesRemaining) + (num << 6) + (num >> 2));
                         }
-                        result = num;
-                        return result;
+                        return num;
                     }
                 }
-                num = 0;
-                bool flag8 = nodesRemaining != 0;
-                if (flag8)
+                num = tag_Some;
+                if (nodesRemaining != 0)
                 {
-                    int num3 = -1640531527;
                     T some = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1;
-                    num = num3 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<T>(some, ref nodesRemaining) + (num << 6) + (num >> 2));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<T>(some, ref nodesRemaining) + (num << 6) + (num >> 2));
                 }
-                result = num;
-                return result;
+                return num;
             }
             /// <summary>
             /// Cases are ordered Some, then None, then exception, by tag difference. Two Nones
@@ -613,35 +570,26 @@ public static class MaybeWithException
             /// </summary>
             public int CompareTo(MaybeWithException.MaybeWithExc.OptionWithExc<T> obj)
             {
-                bool flag = this != null;
                 int result;
-                if (flag)
+                if (this != null)
                 {
-                    bool flag2 = obj != null;
-                    if (flag2)
+                    if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
-                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
-                        bool flag3 = num == num2;
-                        if (flag3)
+                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        if (num == num2)
                         {
-                            bool flag4 = !(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some);
-                            if (flag4)
+                            if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                             {
-                                bool flag5 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
-                                if (flag5)
+                                if (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)
                                 {
-                                    result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
-                                    return result;
+                                    return LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
                                 }
-                                result = 0;
-                                return result;
+                                return 0;
                             }
-                            result = LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
-                            return result;
+                            return LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
                         }
-                        result = num - num2;
-                        return result;
+                        return num - num2;
                     }
                     else
                     {
@@ -662,19 +610,16 @@ public static class MaybeWithException
             /// </summary>
             public void print_value<U>(U x)
             {
-                MaybeWithException.MaybeWithExc.OptionWithExc<T> optionWithExc = this;
-                bool flag = !(optionWithExc is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None);
-                if (flag)
+                if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None))
                 {
-                    bool flag2 = !(optionWithExc is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase);
-                    if (flag2)
+                    if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase))
                     {
-                        T some = (optionWithExc as MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)._Some1;
+                        T some = (this as MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)._Some1;
                         Pervasives.printfn<FastFunc<T, Unit>>(new Format<FastFunc<T, Unit>, TextWriter, Unit, Unit, T>("This node is opened: %A")).Invoke(some);
                     }
                     else
                     {
-                        Exception exc = (optionWithExc as MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)._Exc1;
+                        Exception exc = (this as MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)._Exc1;
                         Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Exception- no node opened: %A")).Invoke(exc.Message);
                     }
                 }
@@ -690,32 +635,24 @@ public static class MaybeWithException
             /// </summary>
             public bool Equals(MaybeWithException.MaybeWithExc.OptionWithExc<T> obj)
             {
-                bool flag = this != null;
                 bool result;
-                if (flag)
+                if (this != null)
                 {
-                    bool flag2 = obj != null;
-                    if (flag2)
+                    if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
-                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? 2 : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? 0 : 1);
-                        bool flag3 = num == num2;
-                        if (flag3)
+                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        if (num == num2)
                         {
-                            bool flag4 = !(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some);
-                            if (flag4)
+                            if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                             {
-                                bool flag5 = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase;
-                                if (flag5)
+                                if (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)
                                 {
-                                    result = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
-                                    return result;
+                                    return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)obj)._Exc1);
                                 }
-                                result = true;
-                                return result;
+                                return true;
                             }
-                            result = LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
-                            return result;
+                            return LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
                         }
                         else
                         {
