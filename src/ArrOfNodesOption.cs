@@ -240,8 +240,7 @@ public static partial class ArrOfNodesOption
             public int Tag {
                 [DebuggerNonUserCode]
                 get {
-                    myChoice myChoice = this;
-                    return myChoice is myChoice._Exc ? 1 : 0;
+                    return this is myChoice._Exc ? tag_Exc : tag_Str;
                 }
             }
             [DebuggerNonUserCode]
@@ -343,17 +342,12 @@ public static partial class ArrOfNodesOption
                 {
                     if (objPresent)
                     {
-                        myChoice thisChoice = this;
                         // Tags decide order between cases: every Str sorts before every Exc.
-                        int thisTag = (thisChoice is myChoice._Exc) ? 1 : 0;
-                        myChoice otherChoice = obj;
-                        int objTag = (otherChoice is myChoice._Exc) ? 1 : 0;
-                        int leftTag = thisTag;
-                        int rightTag = objTag;
-                        if (leftTag == rightTag)
+                        int thisTag = (this is myChoice._Exc) ? tag_Exc : tag_Str;
+                        int objTag = (obj is myChoice._Exc) ? tag_Exc : tag_Str;
+                        if (thisTag == objTag)
                         {
-                            bool isStr = this is myChoice._Str;
-                            if (isStr)
+                            if (this is myChoice._Str)
                             {
                                 // Ordinal comparison, so the order does not depend on culture;
                                 // null sorts first.
@@ -364,7 +358,7 @@ public static partial class ArrOfNodesOption
                         else
                         {
                             // Yields -1 or 1, because the tags are only 0 or 1.
-                            return leftTag - rightTag;
+                            return thisTag - objTag;
                         }
                     }
                     else
@@ -394,16 +388,11 @@ public static partial class ArrOfNodesOption
                     }
                     else
                     {
-                        myChoice thisChoice = this;
-                        int thisTag = (thisChoice is myChoice._Exc) ? 1 : 0;
-                        myChoice otherChoice = obj;
-                        int objTag = (otherChoice is myChoice._Exc) ? 1 : 0;
-                        int leftTag = thisTag;
-                        int rightTag = objTag;
-                        if (leftTag == rightTag)
+                        int thisTag = (this is myChoice._Exc) ? tag_Exc : tag_Str;
+                        int objTag = (obj is myChoice._Exc) ? tag_Exc : tag_Str;
+                        if (thisTag == objTag)
                         {
-                            bool isStr = this is myChoice._Str;
-                            if (isStr)
+                            if (this is myChoice._Str)
                             {
                                 // string.Equals is ordinal and treats two nulls as equal.
                                 return string.Equals((this as myChoice._Str)._Str1, (obj as myChoice._Str)._Str1);
@@ -483,8 +472,7 @@ public static partial class ArrOfNodesOption
             public int Tag {
                 [DebuggerNonUserCode]
                 get {
-                    myChoiceArr myChoiceArr = this;
-                    return myChoiceArr is myChoiceArr._ExcArr ? 1 : 0;
+                    return this is myChoiceArr._ExcArr ? tag_ExcArr : tag_Str;
                 }
             }
             [DebuggerNonUserCode]
@@ -578,16 +566,11 @@ public static partial class ArrOfNodesOption
                 {
                     if (objPresent)
                     {
-                        myChoiceArr thisChoice = this;
-                        int thisTag = (thisChoice is myChoiceArr._ExcArr) ? 1 : 0;
-                        myChoiceArr otherChoice = obj;
-                        int objTag = (otherChoice is myChoiceArr._ExcArr) ? 1 : 0;
-                        int leftTag = thisTag;
-                        int rightTag = objTag;
-                        if (leftTag == rightTag)
+                        int thisTag = (this is myChoiceArr._ExcArr) ? tag_ExcArr : tag_Str;
+                        int objTag = (obj is myChoiceArr._ExcArr) ? tag_ExcArr : tag_Str;
+                        if (thisTag == objTag)
                         {
-                            bool isStr = this is myChoiceArr._Str;
-                            if (isStr)
+                            if (this is myChoiceArr._Str)
                             {
                                 return string.CompareOrdinal((this as myChoiceArr._Str)._Str1, (obj as myChoiceArr._Str)._Str1);
                             }
@@ -597,7 +580,7 @@ public static partial class ArrOfNodesOption
                         }
                         else
                         {
-                            return leftTag - rightTag;
+                            return thisTag - objTag;
                         }
                     }
                     else
@@ -625,16 +608,11 @@ public static partial class ArrOfNodesOption
                     }
                     else
                     {
-                        myChoiceArr thisChoice = this;
-                        int thisTag = (thisChoice is myChoiceArr._ExcArr) ? 1 : 0;
-                        myChoiceArr otherChoice = obj;
-                        int objTag = (otherChoice is myChoiceArr._ExcArr) ? 1 : 0;
-                        int leftTag = thisTag;
-                        int rightTag = objTag;
-                        if (leftTag == rightTag)
+                        int thisTag = (this is myChoiceArr._ExcArr) ? tag_ExcArr : tag_Str;
+                        int objTag = (obj is myChoiceArr._ExcArr) ? tag_ExcArr : tag_Str;
+                        if (thisTag == objTag)
                         {
-                            bool isStr = this is myChoiceArr._Str;
-                            if (isStr)
+                            if (this is myChoiceArr._Str)
                             {
                                 return string.Equals((this as myChoiceArr._Str)._Str1, (obj as myChoiceArr._Str)._Str1);
                             }
@@ -714,7 +692,7 @@ public static partial class ArrOfNodesOption
             public int Tag {
                 [DebuggerNonUserCode]
                 get {
-                    return this is Result<A>._Error ? 1 : 0;
+                    return this is Result<A>._Error ? tag_Error : tag_Success;
                 }
             }
             [DebuggerNonUserCode]
@@ -791,8 +769,8 @@ public static partial class ArrOfNodesOption
                 {
                     if (obj != null)
                     {
-                        int thisTag = (this is Result<A>._Error) ? 1 : 0;
-                        int objTag = (obj is Result<A>._Error) ? 1 : 0;
+                        int thisTag = (this is Result<A>._Error) ? tag_Error : tag_Success;
+                        int objTag = (obj is Result<A>._Error) ? tag_Error : tag_Success;
                         if (thisTag == objTag)
                         {
                             if (this is Result<A>._Success)
@@ -819,8 +797,8 @@ public static partial class ArrOfNodesOption
                 {
                     if (obj != null)
                     {
-                        int thisTag = (this is Result<A>._Error) ? 1 : 0;
-                        int objTag = (obj is Result<A>._Error) ? 1 : 0;
+                        int thisTag = (this is Result<A>._Error) ? tag_Error : tag_Success;
+                        int objTag = (obj is Result<A>._Error) ? tag_Error : tag_Success;
                         if (thisTag == objTag)
                         {
                             if (this is Result<A>._Success)

@@ -282,9 +282,9 @@ public static partial class DistArrOfWcfClient
         {
           if (this is myOpt._ExcArr)
           {
-            return 1;
+            return tag_ExcArr;
           }
-          return 0;
+          return tag_Str;
         }
       }
 

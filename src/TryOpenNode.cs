@@ -176,10 +176,9 @@ public static class TryOpenNode
 						{
 							var _Success1 = ((_Success)this)._Success1;
 							// Mixes the payload hash with the tag: hash + (res << 6) + (res >> 2)
-							// + -1640531527. The shift uses uint so a negative res is not
-							// sign-extended. For the Success tag 0 this is just payloadHash -
+							// + -1640531527. For the Success tag 0 this is just payloadHash -
 							// 1640531527.
-							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Success1, ref nodesRemaining) + ((int)((uint)res << 6) + (res >> 2)));
+							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Success1, ref nodesRemaining) + ((res << 6) + (res >> 2)));
 						}
 					}
 				}
@@ -190,7 +189,7 @@ public static class TryOpenNode
 					{
 						var _Error1 = ((_Error)this)._Error1;
 						// Same mixing with tag 1: payloadHash + 64 + 0 - 1640531527.
-						res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Error1, ref nodesRemaining) + ((int)((uint)res << 6) + (res >> 2)));
+						res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Error1, ref nodesRemaining) + ((res << 6) + (res >> 2)));
 					}
 				}
 
@@ -389,22 +388,22 @@ public static class TryOpenNode
 				{
 					if (this is _Some)
 					{
-						res = 0;
+						res = tag_Some;
 						if(nodesRemaining != 0) 
 						{
 							var _Some1 = ((_Some)this)._Some1;
-							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Some1, ref nodesRemaining) + ((int)((uint)res << 6) + (res >> 2)));
+							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Some1, ref nodesRemaining) + ((res << 6) + (res >> 2)));
 						}
 					}
-					else if (this is _None) { res = 1; }
+					else if (this is _None) { res = tag_None; }
 					else
 					{
 						var _Exc1 = ((_Exc)this)._Exc1;
 						// The Exc tag is 2, so the mixed value is excHash + 128 + 0 - 1640531527.
-						res = 2;
+						res = tag_Exc;
 						if (nodesRemaining != 0)
 						{
-							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Exc1, ref nodesRemaining) + ((int)((uint)res << 6) + (res >> 2)));
+							res = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic(_Exc1, ref nodesRemaining) + ((res << 6) + (res >> 2)));
 						}
 					}
 				}
