@@ -18,7 +18,6 @@ namespace ClientApp
     /// </summary>
     internal static class AppConfig
     {
-        // Fields
         internal static NameValueCollection AppSettings;
         internal static string NetBindingName;
         internal static string FileSerPath;
@@ -29,7 +28,6 @@ namespace ClientApp
         internal static Microsoft.FSharp.Collections.List<Microsoft.FSharp.Collections.List<string>> NodeAddresses;
         internal static ChannelFactory<IService1> ServiceChannelFactory;
 
-        // Methods
         public static void RunClient()
         {
             AppSettings = ConfigurationManager.AppSettings;

@@ -90,7 +90,7 @@ namespace ClientApp
                     Console.WriteLine("Clients: Client, ClientWithTwoAcc, ArrOfNodesOption, DistArrOfWcfClient, DistrClientWCF, Program, MaybeWithException [node numbers]");
                     return 1;
             }
-            return 0; // return an integer exit code
+            return 0;
         }
 
         private static void PrintLine<T>(string format, T value)
