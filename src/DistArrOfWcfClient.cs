@@ -22,11 +22,11 @@ public static partial class DistArrOfWcfClient
     {
       // printfn with %A is formatted once here, and the resulting function then prints the reply.
       // Each call writes one line to the console.
-      FSharp.FastFunc<string, Unit> unitVar = Pervasives.printfn<FSharp.FastFunc<string, Unit>>(new Microsoft.FSharp.Text.Format<FSharp.FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Opened results arr and threadId: %A"));
+      FSharp.FastFunc<string, Unit> printfn = Pervasives.printfn<FSharp.FastFunc<string, Unit>>(new Microsoft.FSharp.Text.Format<FSharp.FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Opened results arr and threadId: %A"));
       // A throwing channel or operation call escapes to the caller. The search across replicas
       // treats that as a failure for this address.
       string res = channel.Invoke(nodeUri).MyOperation1("Test from " + nodeUri + "  " + System.Threading.Thread.CurrentThread.ManagedThreadId);
-      unitVar.Invoke(res);
+      printfn.Invoke(res);
     }
 
     public static MaybeWithExc.OptionWithExc<string>[] result
@@ -43,15 +43,9 @@ public static partial class DistArrOfWcfClient
       switch (x)
       {
         case "5":
-          {
-            var y = x;
-            return new FSharp.Choice<string, string>._Choice2_1(y);
-          }
+          return new FSharp.Choice<string, string>._Choice2_1(x);
         case "6":
-          {
-            var x1 = x;
-            return new FSharp.Choice<string, string>._Choice2_2(x1);
-          }
+          return new FSharp.Choice<string, string>._Choice2_2(x);
         default:
           // The file name and position are only the location reported in the exception.
           throw new MatchFailureException("DistArrOfWcfClient.fs", 171, 11);
@@ -72,13 +66,11 @@ public static partial class DistArrOfWcfClient
     {
       if (x.IsStr())
       {
-        var res = x.Str1;
-        return new FSharp.Choice<string, Exception[]>._Choice2_1(res);
+        return new FSharp.Choice<string, Exception[]>._Choice2_1(x.Str1);
       }
       else
       {
-        var res = x.ExcArr1;
-        return new FSharp.Choice<string, Exception[]>._Choice2_2(res);
+        return new FSharp.Choice<string, Exception[]>._Choice2_2(x.ExcArr1);
       }
     }
 
@@ -91,13 +83,11 @@ public static partial class DistArrOfWcfClient
     {
       if (x.IsStr())
       {
-        var res = x.Str1;
-        return new FSharp.Choice<string, Exception[]>._Choice2_1(res);
+        return new FSharp.Choice<string, Exception[]>._Choice2_1(x.Str1);
       }
       else
       {
-        var res = x.ExcArr1;
-        return new FSharp.Choice<string, Exception[]>._Choice2_2(res);
+        return new FSharp.Choice<string, Exception[]>._Choice2_2(x.ExcArr1);
       }
     }
 
@@ -136,8 +126,7 @@ public static partial class DistArrOfWcfClient
       }
       else
       {
-        var res = ((MaybeWithExc.OptionWithExc<T>._Some)x)._Some1;
-        return res;
+        return ((MaybeWithExc.OptionWithExc<T>._Some)x)._Some1;
       }
     }
 
@@ -148,8 +137,7 @@ public static partial class DistArrOfWcfClient
     public static FSharp.FastFunc<T, FSharp.Choice<U, Exception>>
       ResolveSafeFunction<T, U>(FSharp.FastFunc<string, MaybeWithExc.OptionWithExc<FSharp.FastFunc<T, U>>> x, string acc)
     {
-      var resInVolatile = UnwrapOrRaise(x.Invoke(acc));
-      return new SafeInvoker<T, U>(resInVolatile);
+      return new SafeInvoker<T, U>(UnwrapOrRaise(x.Invoke(acc)));
     }
 
     /// <summary>
@@ -363,35 +351,33 @@ public static partial class DistArrOfWcfClient
         nodesRemaining = nodesRemaining - 1;
         if (this is myOpt._Str)
         {
-          result = 0;
+          result = tag_Str;
           if (nodesRemaining != 0)
           {
-            int num = -1640531527;
             string str1 = ((myOpt._Str)this)._Str1;
-            int num3;
+            int payloadHash;
             if (str1 != null)
             {
               nodesRemaining = nodesRemaining - 1;
-              num3 = str1.GetHashCode();
+              payloadHash = str1.GetHashCode();
             }
             else
             {
-              num3 = 0;
+              payloadHash = 0;
             }
             // Golden-ratio style mix: result + 0x9E3779B9 as a signed int, plus the shifted
             // previous result. For the _Str case the previous result is 0, so the hash is
             // -1640531527 + the string's hash.
-            result = num + (num3 + ((result << 6) + (result >> 2)));
+            result = -1640531527 + (payloadHash + ((result << 6) + (result >> 2)));
             return result;
           }
           return result;
         }
-        result = 1;
+        result = tag_ExcArr;
         if (nodesRemaining != 0)
         {
-          int num = -1640531527;
           Exception[] exceptions = ((myOpt._ExcArr)this)._ExcArr1;
-          result = num + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception[]>(exceptions, ref nodesRemaining) + ((result << 6) + (result >> 2)));
+          result = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception[]>(exceptions, ref nodesRemaining) + ((result << 6) + (result >> 2)));
           return result;
         }
         return result;
@@ -403,9 +389,9 @@ public static partial class DistArrOfWcfClient
         {
           if (obj != null)
           {
-            int num = this.Tag;
-            int num2 = obj.Tag;
-            if (num == num2)
+            int thisTag = this.Tag;
+            int objTag = obj.Tag;
+            if (thisTag == objTag)
             {
               if (this is myOpt._Str)
               {
@@ -417,7 +403,7 @@ public static partial class DistArrOfWcfClient
             }
             // Different cases order by tag, so every _Str (tag 0) sorts before any _ExcArr (tag
             // 1).
-            return num - num2;
+            return thisTag - objTag;
           }
           return 1;
         }
@@ -430,9 +416,9 @@ public static partial class DistArrOfWcfClient
         {
           if (obj != null)
           {
-            int num = this.Tag;
-            int num2 = obj.Tag;
-            if (num == num2)
+            int thisTag = this.Tag;
+            int objTag = obj.Tag;
+            if (thisTag == objTag)
             {
               if (this is myOpt._Str)
               {
@@ -454,8 +440,7 @@ public static partial class DistArrOfWcfClient
         {
           return false;
         }
-        myOpt obj2 = LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<myOpt>(obj);
-        return this.Equals(obj2);
+        return this.Equals(LanguagePrimitives.IntrinsicFunctions.UnboxGeneric<myOpt>(obj));
       }
 
       [Serializable]
