@@ -1072,7 +1072,7 @@ public static partial class ArrOfNodesOption
             get { return ClientProgram2.NodeCount; }
         }
 
-        public static string[] NodeNames
+        public static string[] AllKeys
         {
             get { return ClientProgram2.SettingKeys; }
         }

@@ -600,7 +600,7 @@ public static partial class DistArrOfWcfClient
       get { return ClientApp.ClientStartup.NodeCount; }
     }
 
-    public static string[] NodeNames
+    public static string[] AllKeys
     {
       get { return ClientApp.ClientStartup.ConfigKeys; }
     }

@@ -381,7 +381,7 @@ public static partial class Program
         }
 
         [CompilationMapping(SourceConstructFlags.Value)]
-        public static string[] NodeKeys
+        public static string[] AllKeys
         {
             get
             {

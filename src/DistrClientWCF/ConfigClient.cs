@@ -33,7 +33,7 @@ namespace DistrClientWCF
         {
             get { return ClientApp.Startup.NodeCount; }
         }
-        public static String[] NodeNames
+        public static String[] AllKeys
         {
             get { return ClientApp.Startup.SettingKeys; }
         }
