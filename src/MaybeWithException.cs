@@ -238,12 +238,12 @@ public static class MaybeWithException
             /// </summary>
             public int GetStructuralHashCode(ref int nodesRemaining)
             {
-                int num = 0;
+                int hash = 0;
                 nodesRemaining--;
                 int result;
                 if (this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)
                 {
-                    num = tag_OC;
+                    hash = tag_OC;
                     if (nodesRemaining != 0)
                     {
                         bool oc = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag;
@@ -251,19 +251,19 @@ public static class MaybeWithException
                         // Mixes the payload into the running value: for an open flag, 1 or 0, plus
                         // the value shifted left 6 and the value shifted right 2, plus the fixed
                         // constant. Int arithmetic here wraps on overflow and does not throw.
-                        num = -1640531527 + ((oc ? 1 : 0) + (num << 6) + (num >> 2));
+                        hash = -1640531527 + ((oc ? 1 : 0) + (hash << 6) + (hash >> 2));
                     }
-                    result = num;
+                    result = hash;
                 }
                 else
                 {
-                    num = tag_Except;
+                    hash = tag_Except;
                     if (nodesRemaining != 0)
                     {
                         Exception except = ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1;
-                        num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(except, ref nodesRemaining) + (num << 6) + (num >> 2));
+                        hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(except, ref nodesRemaining) + (hash << 6) + (hash >> 2));
                     }
-                    result = num;
+                    result = hash;
                 }
                 return result;
             }
@@ -279,9 +279,9 @@ public static class MaybeWithException
                 {
                     if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
-                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
-                        if (num == num2)
+                        int thisTag = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        int objTag = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        if (thisTag == objTag)
                         {
                             if (this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)
                             {
@@ -299,7 +299,7 @@ public static class MaybeWithException
                             }
                             return LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
                         }
-                        return num - num2;
+                        return thisTag - objTag;
                     }
                     else
                     {
@@ -324,9 +324,9 @@ public static class MaybeWithException
                 {
                     if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
-                        int num2 = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
-                        if (num == num2)
+                        int thisTag = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        int objTag = obj is MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except ? tag_Except : tag_OC;
+                        if (thisTag == objTag)
                         {
                             result = this is MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase ? ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)this).Flag == ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>.OpenCase)obj).Flag : LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Exception>(((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)this)._Except1, ((MaybeWithException.MaybeWithExc.BoolWithExcept<T>._Except)obj)._Except1);
                         }
@@ -537,7 +537,7 @@ public static class MaybeWithException
             /// </summary>
             public int GetStructuralHashCode(ref int nodesRemaining)
             {
-                int num = 0;
+                int hash = 0;
                 nodesRemaining--;
                 if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                 {
@@ -547,22 +547,22 @@ public static class MaybeWithException
                     }
                     if (this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)
                     {
-                        num = tag_Exc;
+                        hash = tag_Exc;
                         if (nodesRemaining != 0)
                         {
                             Exception exc = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase)this)._Exc1;
-                            num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(exc, ref nodesRemaining) + (num << 6) + (num >> 2));
+                            hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<Exception>(exc, ref nodesRemaining) + (hash << 6) + (hash >> 2));
                         }
-                        return num;
+                        return hash;
                     }
                 }
-                num = tag_Some;
+                hash = tag_Some;
                 if (nodesRemaining != 0)
                 {
                     T some = ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1;
-                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<T>(some, ref nodesRemaining) + (num << 6) + (num >> 2));
+                    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashParamIntrinsic<T>(some, ref nodesRemaining) + (hash << 6) + (hash >> 2));
                 }
-                return num;
+                return hash;
             }
             /// <summary>
             /// Cases are ordered Some, then None, then exception, by tag difference. Two Nones
@@ -575,9 +575,9 @@ public static class MaybeWithException
                 {
                     if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
-                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
-                        if (num == num2)
+                        int thisTag = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        int objTag = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        if (thisTag == objTag)
                         {
                             if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                             {
@@ -589,7 +589,7 @@ public static class MaybeWithException
                             }
                             return LanguagePrimitives.HashCompare.GenericComparisonIntrinsicBiModal<T>(((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)this)._Some1, ((MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some)obj)._Some1);
                         }
-                        return num - num2;
+                        return thisTag - objTag;
                     }
                     else
                     {
@@ -640,9 +640,9 @@ public static class MaybeWithException
                 {
                     if (obj != null)
                     {
-                        int num = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
-                        int num2 = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
-                        if (num == num2)
+                        int thisTag = this is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        int objTag = obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>.ExceptionCase ? tag_Exc : ((!(obj is MaybeWithException.MaybeWithExc.OptionWithExc<T>._None)) ? tag_Some : tag_None);
+                        if (thisTag == objTag)
                         {
                             if (!(this is MaybeWithException.MaybeWithExc.OptionWithExc<T>._Some))
                             {

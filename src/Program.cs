@@ -283,11 +283,11 @@ public static partial class Program
                 // Runs on the worker thread; the 5000 ms wait makes each request start about five
                 // seconds after its worker does.
                 System.Threading.Thread.Sleep(5000);
-                FastFunc<string, Unit> fastFunc = Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Opened results and threadId: %A"));
+                FastFunc<string, Unit> printfn = Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>("Opened results and threadId: %A"));
                 // The message holds the node address and the worker thread id, so the printed
                 // reply shows which thread sent it.
-                string str = this.channel.Invoke(this.nodeUri).MyOperation1("Test from " + this.nodeUri + "  " + Thread.CurrentThread.ManagedThreadId.ToString());
-                return fastFunc.Invoke(str);
+                string res = this.channel.Invoke(this.nodeUri).MyOperation1("Test from " + this.nodeUri + "  " + Thread.CurrentThread.ManagedThreadId.ToString());
+                return printfn.Invoke(res);
             }
         }
 
