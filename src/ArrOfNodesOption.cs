@@ -1013,24 +1013,24 @@ public static partial class ArrOfNodesOption
         /// <summary>
         /// Keys come back in AppSettings order, and that order is the order replicas are tried in.
         /// </summary>
-        public static string[] FindNodeAddresses(int i) => Array.FindAll(AppSettings.AllKeys, new Predicate<string>(obj =>
+        public static string[] FindNodeKeys(int i) => Array.FindAll(AppSettings.AllKeys, new Predicate<string>(obj =>
                            ArrOfNodesOption.ConfigClient.predicate<string>(obj, i)));
 
-        public static List<string> arrToList(FastFunc<int, string[]> mam1, int i)
+        public static List<string> arrToList(FastFunc<int, string[]> findKeys, int i)
         {
             // Seq.delay keeps the lookup lazy until to_list forces it once.
-            return Seq.to_list<string>(Seq.delay<string>(new AddressSequenceSource(mam1, i)));
+            return Seq.to_list<string>(Seq.delay<string>(new AddressSequenceSource(findKeys, i)));
         }
 
         /// <summary>
         /// Maps each matching key to its configured value, which is the replica address.
         /// </summary>
-        public static List<string> NodeListsByIndex(int i) => ListModule.map<string, string>(new ListAddressValueLookup(), arrToList(new AddressFinderFunction(), i));
+        public static List<string> NodeList(int i) => ListModule.map<string, string>(new ListAddressValueLookup(), arrToList(new AddressFinderFunction(), i));
 
         /// <summary>
-        /// Array form of NodeListsByIndex: the keys for node i mapped to their address values.
+        /// Array form of NodeList: the keys for node i mapped to their address values.
         /// </summary>
-        public static string[] nArr(int i) => ArrayModule.map<string, string>(new AddressValueLookup(), FindNodeAddresses(i));
+        public static string[] nArr(int i) => ArrayModule.map<string, string>(new AddressValueLookup(), FindNodeKeys(i));
 
         public static List<List<string>> nodeAddress
         {
@@ -1122,7 +1122,7 @@ public static partial class ArrOfNodesOption
         {
             public override List<string> Invoke(int i)
             {
-                return ArrOfNodesOption.ConfigClient.NodeListsByIndex(i);
+                return ArrOfNodesOption.ConfigClient.NodeList(i);
             }
         }
 
@@ -1131,7 +1131,7 @@ public static partial class ArrOfNodesOption
         {
             public override string[] Invoke(int i)
             {
-                return ArrOfNodesOption.ConfigClient.FindNodeAddresses(i);
+                return ArrOfNodesOption.ConfigClient.FindNodeKeys(i);
             }
         }
 
@@ -1148,12 +1148,12 @@ public static partial class ArrOfNodesOption
         [Serializable]
         internal class AddressSequenceSource : FastFunc<Unit, System.Collections.Generic.IEnumerable<string>>
         {
-            public FastFunc<int, string[]> mam1;
+            public FastFunc<int, string[]> findKeys;
             public int i;
 
-            public AddressSequenceSource(FastFunc<int, string[]> mam1, int i)
+            public AddressSequenceSource(FastFunc<int, string[]> findKeys, int i)
             {
-                this.mam1 = mam1;
+                this.findKeys = findKeys;
                 this.i = i;
             }
 
@@ -1161,27 +1161,27 @@ public static partial class ArrOfNodesOption
             {
                 // Indexes are 1-based, from 1 to the number of keys found; with no keys the range
                 // 1..0 is empty and the list is empty.
-                return Seq.map<int, string>(new AddressAtIndex(mam1, i), Operators.OptimizedRanges.RangeInt32(1, 1, mam1.Invoke(i).Length));
+                return Seq.map<int, string>(new AddressAtIndex(findKeys, i), Operators.OptimizedRanges.RangeInt32(1, 1, findKeys.Invoke(i).Length));
             }
         }
 
         [Serializable]
         internal class AddressAtIndex : FastFunc<int, string>
         {
-            public FastFunc<int, string[]> mam1;
+            public FastFunc<int, string[]> findKeys;
             public int i;
 
-            public AddressAtIndex(FastFunc<int, string[]> mam1, int i)
+            public AddressAtIndex(FastFunc<int, string[]> findKeys, int i)
             {
-                this.mam1 = mam1;
+                this.findKeys = findKeys;
                 this.i = i;
             }
 
             public override string Invoke(int j)
             {
-                // j starts at 1, hence j - 1: with 3 keys, j = 1, 2, 3 reads indexes 0, 1, 2. mam1
+                // j starts at 1, hence j - 1: with 3 keys, j = 1, 2, 3 reads indexes 0, 1, 2. findKeys
                 // is called again for every element, so AppSettings is scanned once per address.
-                return mam1.Invoke(i)[j - 1];
+                return findKeys.Invoke(i)[j - 1];
             }
         }
     }

@@ -623,9 +623,9 @@ public static partial class DistArrOfWcfClient
       return Array.FindAll<string>(aps.AllKeys, new Predicate<string>(new NodeIndexMatcher(i).Invoke));
     }
 
-    public static Microsoft.FSharp.Collections.List<string> arrToList(FSharp.FastFunc<int, string[]> mam1, int i)
+    public static Microsoft.FSharp.Collections.List<string> arrToList(FSharp.FastFunc<int, string[]> findKeys, int i)
     {
-      return Seq.to_list<string>(Seq.delay<string>(new NodeKeySeqDelay(mam1, i)));
+      return Seq.to_list<string>(Seq.delay<string>(new NodeKeySeqDelay(findKeys, i)));
     }
 
     public static Microsoft.FSharp.Collections.List<string> NodeListFor(int i)

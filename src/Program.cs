@@ -405,9 +405,9 @@ public static partial class Program
             return Array.FindAll<string>(ConfigClient.ConfigSettings.AllKeys, new Predicate<string>(new Program.ConfigClient.NodeKeyMatcher(i).Invoke));
         }
 
-        public static List<string> arrToList(FastFunc<int, string[]> mam1, int i)
+        public static List<string> arrToList(FastFunc<int, string[]> findKeys, int i)
         {
-            return Seq.to_list<string>(Seq.delay<string>(new Program.ConfigClient.NodeKeySeq(mam1, i)));
+            return Seq.to_list<string>(Seq.delay<string>(new Program.ConfigClient.NodeKeySeq(findKeys, i)));
         }
 
         public static List<string> NodeAddressesFor(int i)
@@ -514,12 +514,12 @@ public static partial class Program
         [Serializable]
         internal class NodeKeySeq : FastFunc<Unit, System.Collections.Generic.IEnumerable<string>>
         {
-            public FastFunc<int, string[]> mam1;
+            public FastFunc<int, string[]> findKeys;
             public int i;
 
-            public NodeKeySeq(FastFunc<int, string[]> mam1, int i)
+            public NodeKeySeq(FastFunc<int, string[]> findKeys, int i)
             {
-                this.mam1 = mam1;
+                this.findKeys = findKeys;
                 this.i = i;
             }
 
@@ -527,26 +527,26 @@ public static partial class Program
             {
                 // FindNodeKeys is called here once for the count and again for every element, so
                 // the key array is rebuilt each time; for 3 keys that is 4 scans.
-                return Seq.map<int, string>(new Program.ConfigClient.NodeKeyAt(mam1, i), Operators.OptimizedRanges.RangeInt32(1, 1, mam1.Invoke(i).Length));
+                return Seq.map<int, string>(new Program.ConfigClient.NodeKeyAt(findKeys, i), Operators.OptimizedRanges.RangeInt32(1, 1, findKeys.Invoke(i).Length));
             }
         }
 
         [Serializable]
         internal class NodeKeyAt : FastFunc<int, string>
         {
-            public FastFunc<int, string[]> mam1;
+            public FastFunc<int, string[]> findKeys;
             public int i;
 
-            public NodeKeyAt(FastFunc<int, string[]> mam1, int i)
+            public NodeKeyAt(FastFunc<int, string[]> findKeys, int i)
             {
-                this.mam1 = mam1;
+                this.findKeys = findKeys;
                 this.i = i;
             }
 
             public override string Invoke(int j)
             {
                 // The range starts at 1 and arrays start at 0, so j of 1 maps to element 0.
-                return this.mam1.Invoke(this.i)[j - 1];
+                return this.findKeys.Invoke(this.i)[j - 1];
             }
         }
     }

@@ -53,12 +53,12 @@ namespace DistrClientWCF
             return Array.FindAll(AppSettings.AllKeys, delegate(String obj) { return predicate(obj,i); });
         }
         /// <summary>
-        /// Builds the list by indexing mam1(i) from 1 to its length, calling mam1 once per element
-        /// plus once for the length.
+        /// Builds the list by indexing findKeys(i) from 1 to its length, calling findKeys once per
+        /// element plus once for the length.
         /// </summary>
-        public static List<String> arrToList(FastFunc<int, String[]> mam1, int i)
+        public static List<String> arrToList(FastFunc<int, String[]> findKeys, int i)
         {
-            return Seq.to_list<string>(Seq.delay<string>(new NodeValueSeqClosure(mam1, i)));
+            return Seq.to_list<string>(Seq.delay<string>(new NodeValueSeqClosure(findKeys, i)));
         }
         /// <summary>
         /// Looks up the value of each key found for node i; a key whose value is missing gives
@@ -195,12 +195,12 @@ namespace DistrClientWCF
         [Serializable()]
         internal class NodeValueIndexClosure : FastFunc<int, string>
         {
-            public FastFunc<int, string[]> mam1;
+            public FastFunc<int, string[]> findKeys;
             public int i;
 
-            public NodeValueIndexClosure(FastFunc<int, string[]> mam1, int i)
+            public NodeValueIndexClosure(FastFunc<int, string[]> findKeys, int i)
             {
-                this.mam1 = mam1;
+                this.findKeys = findKeys;
                 this.i = i;
             }
             /// <summary>
@@ -208,8 +208,8 @@ namespace DistrClientWCF
             /// </summary>
             public override string Invoke(int j)
             {
-                // Re-evaluates mam1(i) on every element, so the key search runs again each time.
-                return mam1.Invoke(i)[j - 1];
+                // Re-evaluates findKeys(i) on every element, so the key search runs again each time.
+                return findKeys.Invoke(i)[j - 1];
             }
         }
     }
