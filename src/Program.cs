@@ -78,10 +78,9 @@ public static partial class Program
             // The proxy made here is not used; the handler asks the channel for a new one on the
             // worker thread.
             IService1 proxy = channel.Invoke(nodeUri);
-            System.ComponentModel.BackgroundWorker eventTarget = backgroundWorker;
             // The handler has to be attached before RunWorkerAsync, or the worker starts with
             // nothing to do.
-            new Program.RunClient.DoWorkEventSource(eventTarget).Add(new Program.RunClient.DelayedSendClosure(nodeUri, channel));
+            new Program.RunClient.DoWorkEventSource(backgroundWorker).Add(new Program.RunClient.DelayedSendClosure(nodeUri, channel));
             backgroundWorker.RunWorkerAsync();
         }
 

@@ -24,11 +24,8 @@ namespace DistrClientWCF
             // This channel is created on the caller's thread and is not the one the handler calls
             // through.
             IService1 arrChannel = channel.Invoke(nodeUri);
-            {
-                // Attach before RunWorkerAsync; DoWork is raised only when the worker starts.
-                var eventTarget = arrWorker;
-                ((IEvent<DoWorkEventHandler, DoWorkEventArgs>)new SyncDoWorkEvent(eventTarget)).Add(new SyncDoWorkClosure(nodeUri, channel));
-            }
+            // Attach before RunWorkerAsync; DoWork is raised only when the worker starts.
+            new SyncDoWorkEvent(arrWorker).Add(new SyncDoWorkClosure(nodeUri, channel));
             arrWorker.RunWorkerAsync();
         }
         public static void channelTask(string nodeUri, FastFunc<string, IService1> channel)

@@ -29,12 +29,9 @@ namespace DistrClientWCF
             // This channel is created eagerly on the caller's thread and is not used by the
             // handler, which opens its own channel from the same nodeUri.
             IService1 arrChannel = channel.Invoke(nodeUri);
-            {
-                // The handler must be attached before RunWorkerAsync; DoWork fires once per start,
-                // so a handler added later would not run for this call.
-                var eventTarget = arrWorker;
-                ((IEvent<DoWorkEventHandler, DoWorkEventArgs>)new WorkerDoWorkEvent(eventTarget)).Add(new WorkerDoWorkClosure(nodeUri, channel));
-            }
+            // The handler must be attached before RunWorkerAsync; DoWork fires once per start,
+            // so a handler added later would not run for this call.
+            new WorkerDoWorkEvent(arrWorker).Add(new WorkerDoWorkClosure(nodeUri, channel));
 
             arrWorker.RunWorkerAsync();
         }
