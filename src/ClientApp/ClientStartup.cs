@@ -48,18 +48,16 @@ namespace ClientApp
             ConfigRows = Seq.to_array<string[]>(Seq.delay<string[]>(new ConfigClient.NodeArraySeqProducer()));
 
             FastFunc<int, Unit> printElement = Pervasives.printfn<FastFunc<int, Unit>>(new Format<FastFunc<int, Unit>, TextWriter, Unit, Unit, int>(@"element: %A"));
-            int i = ConfigClient.ArrOfnodeAddress.Length;
-            printElement.Invoke(i);
+            printElement.Invoke(ConfigClient.ArrOfnodeAddress.Length);
 
             ServiceChannelFactory = new ChannelFactory<WcfServiceLibraryVFP.IService1>(ConfigClient.myNetBinding);
 
             FastFunc<string, Unit> printThreadId = Pervasives.printfn<FastFunc<string, Unit>>(new Format<FastFunc<string, Unit>, TextWriter, Unit, Unit, string>(@"ThreadId main arr: %A"));
-            string i2 = System.String.Format(@"{0}", ( ( System.Threading.Thread.CurrentThread.ManagedThreadId )));
-            printThreadId.Invoke(i2);
+            printThreadId.Invoke(System.Threading.Thread.CurrentThread.ManagedThreadId.ToString());
 
             // Async.Run blocks until every parallel call finishes. The null options select the
             // default timeout and cancellation. If any child throws, the whole run fails.
-            ClientResults = Async.Run<OptionWithExc<string>[]>(Async.Parallel<OptionWithExc<string>>(DefineClientArr.allWcfArr(new RunClientArr.ChannelTaskInvoker())), (Option<int>)null, (Option<bool>)null);
+            ClientResults = Async.Run<OptionWithExc<string>[]>(Async.Parallel<OptionWithExc<string>>(DefineClientArr.allWcfArr(new RunClientArr.ChannelTaskInvoker())), null, null);
 
             FastFunc<OptionWithExc<string>[], Unit> printResults = Pervasives.printfn<FastFunc<OptionWithExc<string>[], Unit>>(new Format<FastFunc<OptionWithExc<string>[], Unit>, TextWriter, Unit, Unit, OptionWithExc<string>[]>(@"rrrr: %A"));
             printResults.Invoke(RunClientArr.result);
